@@ -1,0 +1,70 @@
+using System;
+
+namespace YourFileLinker.Types
+{
+	/// <summary>
+	/// DownloadData Class
+	/// </summary>
+	public class DownloadData
+	{
+		/// <summary>
+		/// DownloadStatus Enum
+		/// </summary>
+		public enum _STATUS{WAIT,DOWNLOAD,COMPLETE,OVER_TASK,REST ,ERROR=1000,ERASE_FLAG=2000};
+		/// <summary>
+		/// Holds a _STATUS value as an int. ERROR=1000 and ERASE_FLAG=2000 sit apart from the
+		/// sequential states 0–4.
+		/// </summary>
+		public int STATUS;
+		public string URL;
+		public string FILENAME;
+		public string FLV_URL;
+		public int SIZE;
+		public int FLV_SIZE;
+
+		/// <summary>
+		/// 内容を複製する
+		/// </summary>
+		/// <param name="src"></param>
+		public void Set(DownloadData src){
+			this.STATUS = src.STATUS;
+			this.URL = src.URL;
+			this.FILENAME = src.FILENAME;
+			this.FLV_URL = src.FLV_URL;
+			this.SIZE = src.SIZE;
+			this.FLV_SIZE = src.FLV_SIZE;
+		}
+		/// <summary>
+		/// プロパティウィンドの表示文字を作成する
+		/// </summary>
+		/// <param name="status"></param>
+		/// <returns></returns>
+		public static string getSTATUS_DispName(int status){
+
+			switch(status){
+				// 処理待ち
+				case (int)DownloadData._STATUS.WAIT:
+					return "待機中";
+					// ダウンロード処理中
+				case  (int)DownloadData._STATUS.DOWNLOAD:
+					return "取得中";
+					// ダウンロード完了
+				case  (int)DownloadData._STATUS.COMPLETE:
+					return "完了";
+					// 後回し
+				case  (int)DownloadData._STATUS.REST:
+					return "後回し";
+				case  (int)DownloadData._STATUS.ERROR:
+					return "エラー";
+					// 処理中中断
+				case  (int)DownloadData._STATUS.OVER_TASK:
+					return "取り消し";
+				default:
+					break;	
+			}	
+			// ERASE_FLAG, DOWNLOAD-range gaps and any unknown value all show as "Undef".
+			return "Undef";
+
+		}
+	}
+}
