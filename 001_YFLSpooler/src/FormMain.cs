@@ -247,7 +247,7 @@ namespace YFLSpooler
                     list.Add(url2);
 
                     // 次の検索位置を作成
-                    startPos = pos + url2.Length;
+                    startPos = exPos + 4;
                 }
 
                 return true;

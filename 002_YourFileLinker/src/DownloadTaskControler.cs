@@ -13,4 +13,13 @@ namespace YourFileLinker
 		{
 		}
 	}
+
+	/// <summary>
+	/// ダウンロードタスクの終了結果（WM_TASK_END の LParam）
+	/// </summary>
+	public class TaskResult
+	{
+		public const int SUCCESS = 0;
+		public const int FAILURE = -1;
+	}
 }

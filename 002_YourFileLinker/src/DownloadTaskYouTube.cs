@@ -68,7 +68,7 @@ namespace YourFileLinker
 					Utility.PushLog(url+" : [Error] 保存先のフォルダが存在しません");
 					lock(this.lockObject)
 					{
-						this.downData.STATUS = DownStatus.ERROR;	// 中断処理
+						this.downData.STATUS = DownloadData.STATUS_ERROR;	// 中断処理
 					}
 					Utility.PostMessage( this.mainWnd, CmnDefs.WM_TASK_END, this.taskID, TaskResult.FAILURE );
 					return;
@@ -82,7 +82,7 @@ namespace YourFileLinker
 					Utility.PushLog(url+" : [ERROR]FLV検索に失敗");
 					lock(this.lockObject)
 					{
-						this.downData.STATUS = DownStatus.ERROR;	// 中断処理
+						this.downData.STATUS = DownloadData.STATUS_ERROR;	// 中断処理
 					}
 					Utility.PostMessage( this.mainWnd, CmnDefs.WM_TASK_END, this.taskID, TaskResult.FAILURE );
 					return;
@@ -110,7 +110,7 @@ namespace YourFileLinker
 					Utility.PushLog(url+" : 処理を中断しました");
 					lock(this.lockObject)
 					{
-						this.downData.STATUS = DownStatus.NOT_YET;							// 中断処理
+						this.downData.STATUS = DownloadData.STATUS_WAIT;							// 中断処理
 					}
 					Utility.PostMessage( this.mainWnd, CmnDefs.WM_TASK_END, this.taskID, TaskResult.FAILURE );
 					return;
@@ -124,7 +124,7 @@ namespace YourFileLinker
 					// 成功
 					lock(this.lockObject)
 					{
-						this.downData.STATUS = DownStatus.COMPLETE;							// 終了通知
+						this.downData.STATUS = DownloadData.STATUS_SUCCESS;							// 終了通知
 
 						if( ! this.historyList.IsExistURL(this.downData.URL) )
 						{
@@ -144,7 +144,7 @@ namespace YourFileLinker
 					lock(this.lockObject)
 					{
 						this.downData.SIZE = 0;
-						this.downData.STATUS = DownStatus.NOT_YET;							// 中断処理
+						this.downData.STATUS = DownloadData.STATUS_WAIT;							// 中断処理
 					}
 				}
 			}

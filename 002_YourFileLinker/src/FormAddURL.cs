@@ -214,7 +214,7 @@ namespace YourFileLinker
 		/// </summary>
 		private void btnOK_Click(object sender, System.EventArgs e)
 		{
-			inData = this.expandConsecutiveURL(this.txbInput.Text );
+			inData = this.expandConsecutiveURL(string.Join("\r\n", this.txbInput.Lines));
 			this.USE_BASE_NAME = this.chbBaseName.Checked;
 			if(USE_BASE_NAME){
 				string wkData = Utility.TrimEdge(this.txbBaseName.Text);
@@ -262,7 +262,7 @@ namespace YourFileLinker
 				if(cutIndex <0 )break;
 				string url;
 				url = orgURLList.Substring(startIndex, cutIndex - startIndex);
-				// The +2 skips the CRLF pair. A lone LF does not split lines.
+				// The +2 skips the CRLF pair. The box's lines arrive joined with CRLF, whatever ends them.
 				startIndex = cutIndex +2;
 				url = Utility.TrimEdge(url);
 				if(url == "")continue;

@@ -1128,7 +1128,7 @@ namespace YourFileLinker
 				}
 				else {
 					switch(dlType) {
-					case UrlDataType.Type_YouTube:
+					case UrlDataTypeUtility.URL_DATA_TYPE_YOU_TUBE:
 						fileName = "";
 						break;
 
@@ -1210,7 +1210,7 @@ namespace YourFileLinker
 			//--- 保存ファイル名取得
 			string fileName;
 			switch (dlType) {
-				case UrlDataType.Type_YouTube:
+				case UrlDataTypeUtility.URL_DATA_TYPE_YOU_TUBE:
 					fileName = "";
 					break;
 
@@ -1564,7 +1564,7 @@ namespace YourFileLinker
 			}
 
 			//--- 強制終了
-			Utility.PostMessage(Handle, Const.WM_CLOSE, 0, 0);
+			Utility.PostMessage(Handle, CmnDefs.WM_CLOSE, 0, 0);
 		}
 
 		private bool IsRunning()
@@ -1631,7 +1631,7 @@ namespace YourFileLinker
 
 		private void menuExit_Click(object sender, System.EventArgs e)
 		{
-			Utility.PostMessage(Handle, Const.WM_CLOSE, 0, 0);
+			Utility.PostMessage(Handle, CmnDefs.WM_CLOSE, 0, 0);
 		}
 		#endregion
 
@@ -1729,6 +1729,7 @@ namespace YourFileLinker
 				StatusLog(1);
 				return;
 			}
+			StatusLog(0);
 
 			//--- ダウンロードを追加
       if (!AddDownloadTask(ddata, freeTask))
@@ -1844,13 +1845,13 @@ namespace YourFileLinker
 					System.Int32 dlType = UrlDataTypeUtility.GetUrlDataType(data.URL);
 					switch(dlType) {
 						//--- ダウンロード スレッドワーカー 起動
-						case UrlDataType.Type_YourFileHost	:
+						case UrlDataTypeUtility.URL_DATA_TYPE_YOUR_FILE_HOST	:
 							DownloadTaskYourFileHost taskYourFileHost = new DownloadTaskYourFileHost(Handle, threadID, data, historyList, config.DOWN_HOLDER, taskCtr, TaskListLock);
 							downloadTaskThreads[threadID] = new Thread(taskYourFileHost.ThreadWorker);
 							downloadTaskThreads[threadID].Start();
 							break;
 
-						case UrlDataType.Type_YouTube	:
+						case UrlDataTypeUtility.URL_DATA_TYPE_YOU_TUBE	:
 							DownloadTaskYouTube taskYouTube = new DownloadTaskYouTube(Handle, threadID, data, historyList, config.DOWN_HOLDER, taskCtr, TaskListLock);
 							downloadTaskThreads[threadID] = new Thread(taskYouTube.ThreadWorker);
 							downloadTaskThreads[threadID].Start();
@@ -2150,6 +2151,9 @@ namespace YourFileLinker
 
 			//--- 退避のはずせなかったやつを書く
 			ArrayList backupList = d.GetBackupHistoryList();
+			lock(TaskListLock) {
+				d.GetHistoryList(historyList);
+			}
 
 			try {
 				// Entries removed in the editor are appended to HistoryOld.txt only when backup is

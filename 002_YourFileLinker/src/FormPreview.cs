@@ -129,9 +129,9 @@ namespace YourFileLinker
 		{
 			switch( UrlDataTypeUtility.GetUrlDataType(movieUrl) )
 			{
-				case UrlDataType.YOURFILEHOST:
+				case UrlDataTypeUtility.URL_DATA_TYPE_YOUR_FILE_HOST:
 					return MakePreviewPage_YourFileHost(movieUrl,htmlFile);
-				case UrlDataType.YOUTUBE:
+				case UrlDataTypeUtility.URL_DATA_TYPE_YOU_TUBE:
 					return MakePreviewPage_YouTube(movieUrl,htmlFile);
 				default:
 					return false;

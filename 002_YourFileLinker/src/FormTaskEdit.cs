@@ -80,7 +80,7 @@ namespace YourFileLinker
 				MessageBox.Show("URLの設定に誤りがあります");
 				return;
 			}
-			if( UrlDataTypeUtility.GetUrlDataType(this.downData.URL) != UrlDataType.YOUTUBE
+			if( UrlDataTypeUtility.GetUrlDataType(this.downData.URL) != UrlDataTypeUtility.URL_DATA_TYPE_YOU_TUBE
 				&& this.downData.FILENAME.CompareTo("") == 0 )
 			{
 				// ファイル名が未入力

@@ -4,6 +4,7 @@ using System.Net ;
 using System.Text ;
 using System.Collections.Specialized ;
 using System.Runtime.InteropServices ;
+using System.Windows.Forms ;
 
 
 namespace YourFileLinker
@@ -288,7 +289,23 @@ namespace YourFileLinker
 		/// </summary>
 		public static  int PostMessage( IntPtr hWnd, uint msg , int wParam , int lParam )
 		{
-			return	_PostMessage( hWnd, msg , new System.IntPtr(wParam) , new System.IntPtr(lParam) );
+			try
+			{
+				return	_PostMessage( hWnd, msg , new System.IntPtr(wParam) , new System.IntPtr(lParam) );
+			}
+			catch( Exception e ) when ( e is EntryPointNotFoundException || e is DllNotFoundException )
+			{
+				// user32 の無い環境では、WinForms 経由でウィンドウの UI スレッドに届ける
+				Control target = Control.FromHandle( hWnd ) ;
+				if( target == null ) {
+					return	0 ;
+				}
+				target.BeginInvoke( (MethodInvoker)delegate {
+					Message m = Message.Create( hWnd , (int)msg , new System.IntPtr(wParam) , new System.IntPtr(lParam) ) ;
+					target.WindowTarget.OnMessage( ref m ) ;
+				} ) ;
+				return	1 ;
+			}
 		}
 		/// <summary>
 		/// SendMessage

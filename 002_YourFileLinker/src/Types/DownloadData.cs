@@ -11,6 +11,13 @@ namespace YourFileLinker.Types
 		/// DownloadStatus Enum
 		/// </summary>
 		public enum _STATUS{WAIT,DOWNLOAD,COMPLETE,OVER_TASK,REST ,ERROR=1000,ERASE_FLAG=2000};
+		public const int STATUS_WAIT = (int)_STATUS.WAIT;
+		public const int STATUS_WORK = (int)_STATUS.DOWNLOAD;
+		public const int STATUS_SUCCESS = (int)_STATUS.COMPLETE;
+		public const int STATUS_NEXT_WAIT = (int)_STATUS.REST;
+		public const int STATUS_ERROR = (int)_STATUS.ERROR;
+		public const int STATUS_ALERADY_DUMMY = (int)_STATUS.OVER_TASK;
+		public const int STATUS_TO_DELETE = (int)_STATUS.ERASE_FLAG;
 		/// <summary>
 		/// Holds a _STATUS value as an int. ERROR=1000 and ERASE_FLAG=2000 sit apart from the
 		/// sequential states 0–4.

@@ -1,0 +1,149 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Diagnostics;
+using System.Text;
+using System.Windows.Forms;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace YourFileLinker.Tests
+{
+	/// <summary>
+	/// Test helpers: the built programs' folder, private members of the forms, and a hand that
+	/// answers the modal dialogs the program opens on the UI thread.
+	/// </summary>
+	static class TestSupport
+	{
+		public static string BinFile(string name)
+		{
+			string dir = AppDomain.CurrentDomain.BaseDirectory;
+			while (!File.Exists(Path.Combine(dir, "bin", name)))
+				dir = Path.GetDirectoryName(dir);
+			return Path.Combine(dir, "bin", name);
+		}
+
+		public static string RepoFile(string name)
+		{
+			return Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(BinFile("YFLSpooler.exe"))), name);
+		}
+
+		public static string TempDir()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "yfl" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			return dir;
+		}
+
+		const BindingFlags ALL = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+
+		public static T Get<T>(object o, string name)
+		{
+			return (T)o.GetType().GetField(name, ALL).GetValue(o);
+		}
+
+		public static void Set(object o, string name, object value)
+		{
+			o.GetType().GetField(name, ALL).SetValue(o, value);
+		}
+
+		public static object Call(object o, string name, params object[] args)
+		{
+			return o.GetType().GetMethod(name, ALL).Invoke(o, args);
+		}
+
+		/// <summary>
+		/// Runs action while every modal dialog that opens is handed to answer once; returns the
+		/// dialogs' captions in order.
+		/// </summary>
+		public static List<string> WithDialogs(Action action, Action<Form> answer)
+		{
+			List<string> seen = new List<string>();
+			HashSet<Form> done = new HashSet<Form>();
+			Timer timer = new Timer();
+			timer.Interval = 50;
+			timer.Tick += delegate {
+				foreach (Form f in new List<Form>(EnumForms())) {
+					if (!f.Modal || !f.Visible || done.Contains(f)) continue;
+					done.Add(f);
+					seen.Add(f.Text);
+					answer(f);
+				}
+			};
+			timer.Start();
+			try { action(); }
+			finally { timer.Stop(); timer.Dispose(); }
+			return seen;
+		}
+
+		static IEnumerable<Form> EnumForms()
+		{
+			foreach (Form f in Application.OpenForms) yield return f;
+		}
+
+		public static void Press(Form f, DialogResult result)
+		{
+			f.DialogResult = result;
+		}
+
+		/// <summary>Starts a program of bin/ copied alone into dir, under mono, as a browser would.</summary>
+		public static Process Start(string dir, string exe, string proxy, params string[] args)
+		{
+			File.Copy(BinFile(exe), Path.Combine(dir, exe), true);
+			ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + exe + "\" " + string.Join(" ", Array.ConvertAll(args, a => "\"" + a + "\"")));
+			psi.WorkingDirectory = dir;
+			psi.UseShellExecute = false;
+			psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+			if (proxy != null) psi.EnvironmentVariables["http_proxy"] = proxy;
+			return Process.Start(psi);
+		}
+
+		public static string XDoTool(string args)
+		{
+			ProcessStartInfo psi = new ProcessStartInfo("xdotool", args);
+			psi.UseShellExecute = false;
+			psi.RedirectStandardOutput = true;
+			psi.RedirectStandardError = true;
+			using (Process p = Process.Start(psi)) {
+				string output = p.StandardOutput.ReadToEnd();
+				p.WaitForExit();
+				return output.Trim();
+			}
+		}
+
+		/// <summary>Clicks the OK button of each dialog another process shows, until it exits; returns the count.</summary>
+		public static int ClickOkUntilExit(Process proc, int seconds = 60)
+		{
+			int clicks = 0;
+			DateTime end = DateTime.Now.AddSeconds(seconds);
+			while (!proc.WaitForExit(300)) {
+				Assert(DateTime.Now < end, "the program did not end");
+				string w = XDoTool("search --onlyvisible --name ^OK$").Split('\n')[0];
+				if (w == "") continue;
+				XDoTool("mousemove --window " + w + " 5 5 click 1");
+				clicks++;
+				while (!proc.HasExited && XDoTool("search --onlyvisible --name ^OK$").Contains(w))
+					System.Threading.Thread.Sleep(100);
+			}
+			return clicks;
+		}
+
+		static void Assert(bool cond, string message)
+		{
+			if (!cond) throw new Exception(message);
+		}
+
+		/// <summary>Runs the UI thread's queue until cond holds or the time is up.</summary>
+		public static bool Pump(Func<bool> cond, int millis = 10000)
+		{
+			DateTime end = DateTime.Now.AddMilliseconds(millis);
+			while (!cond()) {
+				if (DateTime.Now > end) return false;
+				Application.DoEvents();
+				System.Threading.Thread.Sleep(20);
+			}
+			return true;
+		}
+	}
+}
