@@ -28,6 +28,7 @@ namespace YourFileLinker.Tests
 			string file = Directory.GetFiles(Path.Combine(dir, "Spool"))[0];
 			Assert.Equal(Encoding.GetEncoding(932).GetBytes(wmv + Environment.NewLine), File.ReadAllBytes(file));
 
+			System.Threading.Thread.Sleep(200);	// ファイル名は 0.1 秒単位の時刻
 			TestSupport.Start(dir, "YFLSpooler.exe", null, "http://www.YouTube.com/watch?v=abc").WaitForExit();
 			Assert.Equal(new[] { wmv, "http://www.YouTube.com/watch?v=abc" }, SpooledUrls(dir));
 		}

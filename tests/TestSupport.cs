@@ -55,7 +55,7 @@ namespace YourFileLinker.Tests
 
 		/// <summary>
 		/// Runs action while every modal dialog that opens is handed to answer once; returns the
-		/// dialogs' captions in order.
+		/// dialogs' captions in order. Message boxes are answered by setting their DialogResult.
 		/// </summary>
 		public static List<string> WithDialogs(Action action, Action<Form> answer)
 		{
@@ -68,7 +68,9 @@ namespace YourFileLinker.Tests
 					if (!f.Modal || !f.Visible || done.Contains(f)) continue;
 					done.Add(f);
 					seen.Add(f.Text);
-					answer(f);
+					Form form = f;
+					// 別のメッセージで答える: 答えが開くダイアログにも Tick が届くように
+					f.BeginInvoke((MethodInvoker)delegate { answer(form); });
 				}
 			};
 			timer.Start();
@@ -95,6 +97,7 @@ namespace YourFileLinker.Tests
 			psi.WorkingDirectory = dir;
 			psi.UseShellExecute = false;
 			psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+			psi.EnvironmentVariables["HOME"] = dir;	// Mono のレジストリもこのフォルダに
 			if (proxy != null) psi.EnvironmentVariables["http_proxy"] = proxy;
 			return Process.Start(psi);
 		}
