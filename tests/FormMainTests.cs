@@ -345,5 +345,17 @@ namespace YourFileLinker.Tests
 			}));
 			Assert.Equal("Version 0.15i", text);
 		}
+
+		[Fact]
+		public void LogIsClearedFromTheMenuAndTheToolbar()
+		{
+			FormMain form = NewForm();
+			Call(form, "Log", "line");
+			Call(form, "menuLogClear_Click", form, EventArgs.Empty);
+			Assert.Empty(LogLines(form));
+			Call(form, "Log", "line");
+			Call(form, "toolBarMain_ButtonClick", form, new ToolBarButtonClickEventArgs(Get<ToolBarButton>(form, "btnLogClear")));
+			Assert.Empty(LogLines(form));
+		}
 	}
 }

@@ -12,7 +12,8 @@ namespace YourFileLinker.Tests
 	{
 		static void Keys(string keys)
 		{
-			string window = XDoTool("search --sync --onlyvisible --name ^YourFileLinker$").Split('\n')[0];
+			string window = "";
+			Assert.True(Pump(() => (window = XDoTool("search --onlyvisible --name ^YourFileLinker$").Split('\n')[0]) != "", 30000));
 			XDoTool("windowfocus --sync " + window);
 			foreach (string key in keys.Split(' ')) {
 				XDoTool("key " + key);
