@@ -312,6 +312,8 @@ namespace YourFileLinker.Tests
 			DataObject drop = new DataObject(DataFormats.FileDrop, new[] { adl, adl + ".txt" });
 			Assert.Equal(new[] { "確認" }, WithDialogs(() => Call(form, "FormMain_DragDrop", form, new DragEventArgs(drop, 0, 0, 0, DragDropEffects.All, DragDropEffects.All)), Ok));
 			Assert.Equal(new[] { "http://a/1 エラー a.flv", "http://a/3 待機中 three.flv" }, Urls(form));
+			Assert.Equal(2, Get<ListView>(form, "lstDownloadList").Items.Count);
+			Assert.Equal("残りタスク:1", Get<StatusBarPanel>(form, "sPanel1").Text);
 		}
 
 		[Fact]

@@ -122,14 +122,24 @@ namespace YourFileLinker.Tests
 			DateTime end = DateTime.Now.AddSeconds(seconds);
 			while (!proc.WaitForExit(300)) {
 				Assert(DateTime.Now < end, "the program did not end");
-				string w = XDoTool("search --onlyvisible --name ^OK$").Split('\n')[0];
-				if (w == "") continue;
-				XDoTool("mousemove --window " + w + " 5 5 click 1");
-				clicks++;
-				while (!proc.HasExited && XDoTool("search --onlyvisible --name ^OK$").Contains(w))
-					System.Threading.Thread.Sleep(100);
+				if (ClickOk(proc, 0)) clicks++;
 			}
 			return clicks;
+		}
+
+		/// <summary>Clicks the OK button of the next dialog another process shows; false when none shows in time.</summary>
+		public static bool ClickOk(Process proc, int seconds = 30)
+		{
+			DateTime end = DateTime.Now.AddSeconds(seconds);
+			string w;
+			while ((w = XDoTool("search --onlyvisible --name ^OK$").Split('\n')[0]) == "") {
+				if (proc.HasExited || DateTime.Now > end) return false;
+				System.Threading.Thread.Sleep(300);
+			}
+			XDoTool("mousemove --window " + w + " 5 5 click 1");
+			while (!proc.HasExited && XDoTool("search --onlyvisible --name ^OK$").Contains(w))
+				System.Threading.Thread.Sleep(100);
+			return true;
 		}
 
 		static void Assert(bool cond, string message)

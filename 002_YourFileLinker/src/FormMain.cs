@@ -1001,8 +1001,8 @@ namespace YourFileLinker
 
 		private void menuAbout_Click(object sender, System.EventArgs e)
 		{
-			FormAbout d = new FormAbout();
-			d.ShowDialog();
+			using(FormAbout d = new FormAbout())
+				d.ShowDialog();
 		}
 		#endregion
 
@@ -1065,18 +1065,21 @@ namespace YourFileLinker
     private void OnBtnAddURL()
 		{
 			//--- 入力ダイアログ
-			FormAddURL d = new FormAddURL();
-			if(d.ShowDialog()!=DialogResult.OK)
-				return;
-
-			bool bUseBaseName = d.USE_BASE_NAME;
+			bool bUseBaseName;
 			string BaseName = "";
-			int index=1;
-			if(bUseBaseName) {
-				BaseName = d.BASE_NAME;
-			}
+			string inputData;
+			using(FormAddURL d = new FormAddURL()) {
+				if(d.ShowDialog()!=DialogResult.OK)
+					return;
 
-			string inputData = d.InputData;
+				bUseBaseName = d.USE_BASE_NAME;
+				if(bUseBaseName) {
+					BaseName = d.BASE_NAME;
+				}
+
+				inputData = d.InputData;
+			}
+			int index=1;
 
 
 			// A trailing CRLF is added so the last line is found by the CRLF search even when the
@@ -1925,10 +1928,11 @@ namespace YourFileLinker
 
 		private void menuConfig_Click(object sender, System.EventArgs e)
 		{
-			FormConfig d = new FormConfig();
-			d.SetConfigData(config);
-			if(d.ShowDialog()==DialogResult.OK) {
-				d.GetConfigData(config);
+			using(FormConfig d = new FormConfig()) {
+				d.SetConfigData(config);
+				if(d.ShowDialog()==DialogResult.OK) {
+					d.GetConfigData(config);
+				}
 			}
 		}
 
@@ -2143,16 +2147,18 @@ namespace YourFileLinker
 				return;
 			}
 
-			FormHistoryEditor d = new FormHistoryEditor();
-			d.SetHistoryList(historyList);
-			if(d.ShowDialog()!=DialogResult.OK){
-				return;
-			}
+			ArrayList backupList;
+			using(FormHistoryEditor d = new FormHistoryEditor()) {
+				d.SetHistoryList(historyList);
+				if(d.ShowDialog()!=DialogResult.OK){
+					return;
+				}
 
-			//--- 退避のはずせなかったやつを書く
-			ArrayList backupList = d.GetBackupHistoryList();
-			lock(TaskListLock) {
-				d.GetHistoryList(historyList);
+				//--- 退避のはずせなかったやつを書く
+				backupList = d.GetBackupHistoryList();
+				lock(TaskListLock) {
+					d.GetHistoryList(historyList);
+				}
 			}
 
 			try {
@@ -2377,11 +2383,12 @@ WshShell.Run Chr(34) & """+appPath+@""" & Chr(34) & "" "" & Chr(34) & url & Chr(
 			}
 
 			//--- ダイアログで修正
-			FormTasksEdit win = new FormTasksEdit();
-			win.SetCmnName(cmnName);
-			if(win.ShowDialog()!=DialogResult.OK)
-				return;
-			cmnName = win.GetCmnName();
+			using(FormTasksEdit win = new FormTasksEdit()) {
+				win.SetCmnName(cmnName);
+				if(win.ShowDialog()!=DialogResult.OK)
+					return;
+				cmnName = win.GetCmnName();
+			}
 
 			//--- 一括編集できるように編集
 			lock(TaskListLock) {
@@ -2412,14 +2419,15 @@ WshShell.Run Chr(34) & """+appPath+@""" & Chr(34) & "" "" & Chr(34) & url & Chr(
 			int idx = lstDownloadList.SelectedItems[0].Index;
 
 			//--- ダイアログ
-			FormTaskEdit win = new FormTaskEdit();
-			win.SetDownData(downList[idx]);
-			if(win.ShowDialog()!=DialogResult.OK)
-				return;
+			using(FormTaskEdit win = new FormTaskEdit()) {
+				win.SetDownData(downList[idx]);
+				if(win.ShowDialog()!=DialogResult.OK)
+					return;
 
-			//--- 情報更新
-			lock(TaskListLock) {
-				win.GetDownData(downList[idx]);
+				//--- 情報更新
+				lock(TaskListLock) {
+					win.GetDownData(downList[idx]);
+				}
 			}
 			UpdateViewOfDownloadList();
 		}
@@ -2797,6 +2805,7 @@ WshShell.Run Chr(34) & """+appPath+@""" & Chr(34) & "" "" & Chr(34) & url & Chr(
 					}
 				}
 			}
+			UpdateViewOfDownloadList();
 			return true;
 		}
 		#endregion
