@@ -111,14 +111,19 @@ namespace YourFileLinker.Tests
 		{
 			using (SiteStub site = new SiteStub()) {
 				site.Page(YFH_PAGE, "<object><param name=\"movie\" value=\"http://www.yourfilehost.com/flash/p.swf?video=a&amp;b=1\"></object>");
-				site.Page("http://www.youtube.com/watch?v=abc", "<input id=\"embed_code\" name=\"embed_code\" type=\"text\" value='&lt;embed src=\"http://www.youtube.com/v/abc\"&gt;&lt;/embed&gt;' />");
+				site.Page("http://www.youtube.com/watch?v=abc", "<input id=\"embed_code\" name=\"embed_code\" type=\"text\" value='&lt;object width=\"425\" height=\"350\"&gt;&lt;param name=\"movie\" value=\"http://www.youtube.com/v/abc\"&gt;&lt;/param&gt;&lt;embed src=\"http://www.youtube.com/v/abc&amp;amp;hl=ja\" type=\"application/x-shockwave-flash\"&gt;&lt;/embed&gt;&lt;/object&gt;' />");
+				site.Page("http://www.yourfilehost.com/media.php?cat=video&file=gone.wmv", "<p>This video has been removed. Go back to the <a href=\"http://www.yourfilehost.com/\">home page</a></p>");
+				site.Page("http://www.youtube.com/watch?v=gone", "<p>This video isn't available. <a href='/'>Home</a></p>", "utf-8");
 				FormPreview preview = new FormPreview();
 				string html = Path.Combine(TempDir(), "Preview.html");
 				Assert.True((bool)Call(preview, "MakePreviewPage", YFH_PAGE, html));
 				Assert.Contains("<param name=\"movie\" value=\"http://www.yourfilehost.com/flash/p.swf?video=a&amp;b=1\" />", File.ReadAllText(html));
 				Assert.True((bool)Call(preview, "MakePreviewPage", "http://www.youtube.com/watch?v=abc", html));
-				Assert.Contains("<embed src=\"http://www.youtube.com/v/abc\"></embed><BR>", File.ReadAllText(html));
+				// ページの Embed コードからは動画の URL だけを使う
+				Assert.Contains("<body>\r\n<embed src=\"http://www.youtube.com/v/abc&amp;hl=ja\" type=\"application/x-shockwave-flash\" width=\"425\" height=\"350\" /><BR>\r\n<a href=", File.ReadAllText(html));
 				Assert.False((bool)Call(preview, "MakePreviewPage", "http://www.youtube.com/watch?v=none", html));
+				Assert.False((bool)Call(preview, "MakePreviewPage", "http://www.youtube.com/watch?v=gone", html));
+				Assert.False((bool)Call(preview, "MakePreviewPage", "http://www.yourfilehost.com/media.php?cat=video&file=gone.wmv", html));
 			}
 		}
 	}

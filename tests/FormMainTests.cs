@@ -76,12 +76,19 @@ namespace YourFileLinker.Tests
 		{
 			using (SiteStub site = new SiteStub()) {
 				FormMain form = NewForm();
-				new Thread(() => Call(form, "threadVersionCheck")).Start();
+				object hWnd = form.Handle;
+				new Thread(() => Call(form, "threadVersionCheck", hWnd)).Start();
+				Assert.True(Pump(() => LogLines(form).Contains(">> 取得失敗")));
+
+				// 版数の無いページ: 失敗とだけ記録する
+				Get<ListBox>(form, "lsbLog").Items.Clear();
+				site.Page("http://updates.example/soft/yourfileversion.htm", "<p>This page has moved.<br>");
+				new Thread(() => Call(form, "threadVersionCheck", hWnd)).Start();
 				Assert.True(Pump(() => LogLines(form).Contains(">> 取得失敗")));
 
 				site.Page("http://updates.example/soft/yourfileversion.htm", "<p>Late Version:160<br>");
 				List<string> asked = WithDialogs(() => {
-					new Thread(() => Call(form, "threadVersionCheck")).Start();
+					new Thread(() => Call(form, "threadVersionCheck", hWnd)).Start();
 					Assert.True(Pump(() => LogLines(form).Contains(">> check end.")));
 					Pump(() => false, 500);
 				}, f => Press(f, DialogResult.Cancel));
@@ -149,6 +156,7 @@ namespace YourFileLinker.Tests
 				data.URL = urls[i];
 				data.SaveFile(spool + "1213_10_00_000_000" + (2 - i) + ".txt");
 			}
+			File.WriteAllText(spool + "1213_09_00_000_0000.txt", "");	// 書けずに空のまま残ったファイル
 			Set(form, "SPOOL_HOLDER", spool);
 			try {
 				Call(form, "CheckSpoolHolder");
@@ -158,6 +166,7 @@ namespace YourFileLinker.Tests
 			}
 			Assert.Equal(new[] { "http://www.youtube.com/watch?v=old 取り消し ", "http://www.youtube.com/watch?v=new 待機中 " }, Urls(form));
 			Assert.Contains("mailto:x : をタスク追加に失敗しました", LogLines(form));
+			Assert.Contains(spool + "1213_09_00_000_0000.txtの読み込みに失敗しました", LogLines(form));
 			Assert.Empty(Directory.GetFiles(spool));
 		}
 

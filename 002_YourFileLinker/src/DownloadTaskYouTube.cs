@@ -146,6 +146,8 @@ namespace YourFileLinker
 						this.downData.SIZE = 0;
 						this.downData.STATUS = DownloadData.STATUS_WAIT;							// 中断処理
 					}
+					Utility.PostMessage( this.mainWnd, CmnDefs.WM_TASK_END, this.taskID, TaskResult.FAILURE );
+					return;
 				}
 			}
 			catch(Exception ex)
@@ -189,6 +191,10 @@ namespace YourFileLinker
 				int end;
 				offset = REQUEST_VIR_ID.Length;
 				start = videoHTML.IndexOf(REQUEST_VIR_ID);
+				if( start == -1 )
+				{
+					return "";
+				}
 				start += offset;
 				end = videoHTML.IndexOf("'",start);
 				string fullscreenURLText = videoHTML.Substring(start,end-start);
@@ -255,66 +261,69 @@ namespace YourFileLinker
 			try
 			{
 				HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
-				WebResponse tmpd1 = req.GetResponse();
-
-				// FLVファイルサイズ抽出
-				int flvSize = this.GetFlvFileSize( tmpd1.Headers.ToString() );
-				lock(this.lockObject)
+				using( WebResponse tmpd1 = req.GetResponse() )
 				{
-					this.downData.FLV_SIZE = flvSize;
-				}
-
-				// 通信準備
-				Stream res = tmpd1.GetResponseStream();
-				BufferedStream bres = new BufferedStream( res );
-
-				FileStream fStream = new FileStream(fileName,FileMode.Create,FileAccess.Write);
-				BufferedStream bout = new BufferedStream( fStream );
-
-				// ダウンロード処理
-				int data;
-				int count;
-				int dispCount;
-
-				count = 0;
-				dispCount = 0;
-				while( (data = bres.ReadByte()) != -1 )
-				{
-					// データに問題なし
-					dispCount ++;
-					bout.WriteByte( (byte)data );
-					count ++;
-					if( count > 10 * 1024 )
+					// FLVファイルサイズ抽出
+					int flvSize = this.GetFlvFileSize( tmpd1.Headers.ToString() );
+					lock(this.lockObject)
 					{
-						// 10KBごとに状態を共有変数にコピー
+						this.downData.FLV_SIZE = flvSize;
+					}
+
+					// 通信準備
+					Stream res = tmpd1.GetResponseStream();
+					BufferedStream bres = new BufferedStream( res );
+
+					using( FileStream fStream = new FileStream(fileName,FileMode.Create,FileAccess.Write) )
+					{
+						BufferedStream bout = new BufferedStream( fStream );
+
+						// ダウンロード処理
+						int data;
+						int count;
+						int dispCount;
+
+						count = 0;
+						dispCount = 0;
+						while( (data = bres.ReadByte()) != -1 )
+						{
+							// データに問題なし
+							dispCount ++;
+							bout.WriteByte( (byte)data );
+							count ++;
+							if( count > 10 * 1024 )
+							{
+								// 10KBごとに状態を共有変数にコピー
+								lock(this.lockObject)
+								{
+									this.downData.SIZE = dispCount;
+								}
+								count = 0;
+							}
+
+							if( this.controler.DOWN_TASK_ABORT )
+							{
+								// ダウンロード中断
+								fStream.Close();
+								res.Close();
+								File.Delete(fileName);
+								return false;
+							}
+						}
+
+						bout.Flush();
+
 						lock(this.lockObject)
 						{
 							this.downData.SIZE = dispCount;
 						}
-						count = 0;
-					}
 
-					if( this.controler.DOWN_TASK_ABORT )
-					{
-						// ダウンロード中断
 						fStream.Close();
 						res.Close();
-						File.Delete(fileName);
-						return false;
+
+						return true;
 					}
 				}
-
-				bout.Flush();
-
-				lock(this.lockObject)
-				{
-					this.downData.SIZE = dispCount;
-				}
-
-				fStream.Close();
-				res.Close();
-
-				return true;
 			}
 			catch( Exception ex)
 			{

@@ -7,8 +7,8 @@ namespace YourFileLinker
 {
 	/// <summary>
 	/// Runs one download on a worker thread. downData and historyList are changed under lockObject,
-	/// which other threads share. It posts WM_END_DOWNLOAD_TASK with taskID: -1 on an early exit or
-	/// exception, and 0 when it reaches the end, including after an interrupted download.
+	/// which other threads share. It posts WM_END_DOWNLOAD_TASK with taskID: -1 on an early exit,
+	/// an exception or an interrupted download, and 0 when the file is saved.
 	/// </summary>
 	internal class DownloadTaskYourFileHost
 	{
@@ -148,6 +148,8 @@ namespace YourFileLinker
 						downData.SIZE = 0;
 						downData.STATUS = (int)DownloadData._STATUS.REST;
 					}
+					Utility.PostMessage(mainWnd,WM_END_DOWNLOAD_TASK,taskID,-1);
+					return;
 				}
 			}
 			catch(Exception ex){
@@ -228,61 +230,62 @@ namespace YourFileLinker
 				request.Referer = "http://www.yourfilehost.com/flash/flvplayer7.swf?autoStart=1&no_skin_menu=1&video=http%3A%2F%2Fwww.yourfilehost.com%2Fvideo-embed.php%3Fvidl";
 
 				//WebResponseクラスのインスタンスを返す
-				WebResponse res = request.GetResponse();
-
-				// ファイルサイズをデータに送る
-				int fileSize = this.GetFlvFileSize(res.Headers.ToString());
-				// ロック
-				lock(this.lockObject){
-					// FLV_SIZE is 0 when Content-Length is absent or cannot be parsed.
-					downData.FLV_SIZE = fileSize;
-				}
-				//ダウンロード作業
-				// BufferedStreamとBlockSizeを大きくすると大容量ダウンロードが速くなる
-				Stream downStream = res.GetResponseStream();
-				BufferedStream bStream = new BufferedStream(downStream);
+				using(WebResponse res = request.GetResponse()){
+					// ファイルサイズをデータに送る
+					int fileSize = this.GetFlvFileSize(res.Headers.ToString());
+					// ロック
+					lock(this.lockObject){
+						// FLV_SIZE is 0 when Content-Length is absent or cannot be parsed.
+						downData.FLV_SIZE = fileSize;
+					}
+					//ダウンロード作業
+					// BufferedStreamとBlockSizeを大きくすると大容量ダウンロードが速くなる
+					Stream downStream = res.GetResponseStream();
+					BufferedStream bStream = new BufferedStream(downStream);
 				
 
-				// FileMode.Create truncates any existing file of the same name.
-				FileStream outFileStream = new FileStream(fileName, FileMode.Create, FileAccess.Write);
-				BufferedStream bouts = new BufferedStream(outFileStream);
-				int b;
-				int counter=0;
-				int poss = 0;
-				while((b = bStream.ReadByte())!=-1)
-				{
-					poss++;
-					bouts.WriteByte((byte)b);
-					counter++;
-					// Progress is published about every 10 KB (every 10241 bytes) rather than per
-					// byte, to limit lock traffic.
-					if(counter > 1024*10){
+					// FileMode.Create truncates any existing file of the same name.
+					using(FileStream outFileStream = new FileStream(fileName, FileMode.Create, FileAccess.Write)){
+						BufferedStream bouts = new BufferedStream(outFileStream);
+						int b;
+						int counter=0;
+						int poss = 0;
+						while((b = bStream.ReadByte())!=-1)
+						{
+							poss++;
+							bouts.WriteByte((byte)b);
+							counter++;
+							// Progress is published about every 10 KB (every 10241 bytes) rather than per
+							// byte, to limit lock traffic.
+							if(counter > 1024*10){
+								// ロック
+								lock(this.lockObject){
+									downData.SIZE = poss;
+								}
+								counter = 0;
+							}
+							// タスク中断状態なら、ここで中止
+							if(controler.DOWN_TASK_ABORT){
+								// ストリームを閉じて
+								outFileStream.Close();
+								downStream.Close();
+								// ファイル削除
+								File.Delete(fileName);
+								// A cancelled download deletes the partial file and returns false, which
+								// ThreadWorker records as REST.
+								return false;
+							}
+						}
+						// ファイルに書き込み終了
+						bouts.Flush();
 						// ロック
 						lock(this.lockObject){
 							downData.SIZE = poss;
 						}
-						counter = 0;
-					}
-					// タスク中断状態なら、ここで中止
-					if(controler.DOWN_TASK_ABORT){
-						// ストリームを閉じて
 						outFileStream.Close();
 						downStream.Close();
-						// ファイル削除
-						File.Delete(fileName);
-						// A cancelled download deletes the partial file and returns false, which
-						// ThreadWorker records as REST.
-						return false;
 					}
 				}
-				// ファイルに書き込み終了
-				bouts.Flush();
-				// ロック
-				lock(this.lockObject){
-					downData.SIZE = poss;
-				}
-				outFileStream.Close();
-				downStream.Close();
 			}
 			catch(Exception ex){
 				Utility.PushLog(ex.ToString());

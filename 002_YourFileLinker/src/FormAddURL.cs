@@ -290,6 +290,10 @@ namespace YourFileLinker
 				int start = this.GetStartNum(expCmd);
 				int end = this.GetEndNum(expCmd);
 				int digit = this.GetNumDigit(expCmd);
+				if(start < 0 || end < 0){
+					outStr = outStr + url + "\r\n";
+					continue;
+				}
 				// Only the first <...> in a line is expanded. A range whose start is above its end
 				// produces no lines.
 				for(int i = start ; i <= end ; i++ ){

@@ -794,7 +794,7 @@ namespace YourFileLinker
 
 			//--- バージョンチェック
 			this.versionCheckThread = new System.Threading.Thread(threadVersionCheck);
-			this.versionCheckThread.Start();
+			this.versionCheckThread.Start(Handle);
 
 
 		}
@@ -821,9 +821,10 @@ namespace YourFileLinker
 
 		/// <summary>
 		/// This runs on a background thread, so it never touches controls. It logs through Utility
-		/// and tells the form about a newer version by posting 1026.
+		/// and tells the form about a newer version by posting 1026 to mainWnd, the form's handle
+		/// taken on the UI thread.
 		/// </summary>
-		private void threadVersionCheck()
+		private void threadVersionCheck(object mainWnd)
 		{
 			try {
 				//--- ログ
@@ -848,7 +849,7 @@ namespace YourFileLinker
 
 				//--- 本体ウインドウにメッセージ送信
 				if(newVersion>159) {
-					Utility.PostMessage(this.Handle,1026,0,0);
+					Utility.PostMessage((IntPtr)mainWnd,1026,0,0);
 				}
 
 				//--- ログ
@@ -1814,13 +1815,14 @@ namespace YourFileLinker
 				}
 			}
 			catch (System.Exception) {
-				// On any exception the mutex is not released or closed here, and the list view is
-				// not refreshed.
+				// On any exception the list view is not refreshed.
 				return;
 			}
-			//--- EXE 多重起動ガード ロック解除
-			if(bMuteked) {
-				appMutex.ReleaseMutex();
+			finally {
+				//--- EXE 多重起動ガード ロック解除
+				if(bMuteked) {
+					appMutex.ReleaseMutex();
+				}
 				appMutex.Close();
 			}
 
@@ -2484,7 +2486,10 @@ WshShell.Run Chr(34) & """+appPath+@""" & Chr(34) & "" "" & Chr(34) & url & Chr(
 				nKjKey.Close();
 
 				//--- HumExt.htm 書き換え
-				makeHamExtFile();
+				if(!makeHamExtFile()) {
+					MessageBox.Show("ＩＥ拡張ファイルの作成に失敗しました");
+					return;
+				}
 				
 				USE_IE_EXTENTION = true;
 				MessageBox.Show("ＩＥ拡張機能を設定しました\r\n次回ＩＥ起動時に有効になります");
@@ -2559,6 +2564,7 @@ WshShell.Run Chr(34) & """+appPath+@""" & Chr(34) & "" "" & Chr(34) & url & Chr(
 				brush = new SolidBrush(col);
 			}
 			e.Graphics.FillRectangle(brush, e.Bounds);
+			brush.Dispose();
 			e.DrawFocusRectangle();
 		}
 
@@ -2634,6 +2640,7 @@ WshShell.Run Chr(34) & """+appPath+@""" & Chr(34) & "" "" & Chr(34) & url & Chr(
 						e.Bounds);
 					break;
 			}
+			brush.Dispose();
 			e.DrawText();
 		}
 		#endregion

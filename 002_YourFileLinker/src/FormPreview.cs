@@ -170,6 +170,11 @@ namespace YourFileLinker
 				const string PARAM = "<param name=\"movie\" value=\"";
 				int offset = PARAM.Length;
 				int start = response.IndexOf( PARAM );
+				if( start == -1 )
+				{
+					// 動画パラメータなし
+					return false;
+				}
 				start += offset;
 				int endd = response.IndexOf( "\"", start );
 				string url = response.Substring( start, endd-start );
@@ -231,17 +236,30 @@ namespace YourFileLinker
 				const string PARAM = "<input id=\"embed_code\" name=\"embed_code\" type=\"text\" value='";
 				int offset = PARAM.Length;
 				int start = response.IndexOf( PARAM );
+				if( start == -1 )
+				{
+					// Embedコードなし
+					return false;
+				}
 				start += offset;
 				int endd = response.IndexOf( "'", start );
 				string url = response.Substring( start, endd-start );
 				url = HttpUtility.HtmlDecode(url);
+
+				// Embedコードからは動画のURLだけを使う
+				url = Utility.cutText( url, "src=\"", "\"" );
+				if( url == "" )
+				{
+					return false;
+				}
+				string urlAttr = HttpUtility.HtmlAttributeEncode( HttpUtility.HtmlDecode(url) );
 
 				// プレビュー画像用HTML作成
 				string htmlBody;
 				htmlBody =
 					"<html>\r\n" +
 					"<body>\r\n" +
-					url + "<BR>\r\n" +
+					"<embed src=\"" + urlAttr + "\" type=\"application/x-shockwave-flash\" width=\"425\" height=\"350\" /><BR>\r\n" +
 					"<a href=\""+HttpUtility.HtmlAttributeEncode(movieUrl)+"\">"+HttpUtility.HtmlEncode(movieUrl)+"</a>\r\n" +
 					"</body>\r\n" +
 					"</html>";

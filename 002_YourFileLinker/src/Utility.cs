@@ -52,15 +52,16 @@ namespace YourFileLinker
 		{
 			try
 			{
-				// If startKey is missing, IndexOf gives -1, so the search starts at
-				// startKey.Length - 1 instead of failing (a 3-character key starts at 2).
 				int	start    = text.IndexOf(startKey) ;
+				if( start < 0 ) {
+					return	"" ;
+				}
 						start += startKey.Length ;
 				// The end marker is searched only after the start marker, so the result excludes
 				// both keys.
 				int	end      = text.IndexOf( endKey , start );
-				// A missing endKey leaves end at -1, and Substring throws; a null text or key
-				// throws too. All of these are logged and return "".
+				// A missing startKey returns "". A missing endKey leaves end at -1, and Substring
+				// throws; a null text or key throws too. These are logged and return "".
 				return	text.Substring(start , end-start );
 			}
 			catch( Exception e ) {
@@ -84,13 +85,13 @@ namespace YourFileLinker
 				if( cc != null )  {
 					req.CookieContainer = cc ;
 				}
-				WebResponse     res = req.GetResponse() ;
-
-				Stream			content = res.GetResponseStream() ;
-				StreamReader			sr = new StreamReader( content ,Encoding.GetEncoding(charSet)) ;
-				string					recevText = sr.ReadToEnd() ;
-				sr.Close() ;
-				return	recevText ;
+				using( WebResponse res = req.GetResponse() ) {
+					Stream			content = res.GetResponseStream() ;
+					StreamReader			sr = new StreamReader( content ,Encoding.GetEncoding(charSet)) ;
+					string					recevText = sr.ReadToEnd() ;
+					sr.Close() ;
+					return	recevText ;
+				}
 			}
 			catch( Exception e )
 			{

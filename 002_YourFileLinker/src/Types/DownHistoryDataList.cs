@@ -48,8 +48,12 @@ namespace YourFileLinker.Types
 			try{
 				FileStream fs = new FileStream(fileName,FileMode.Create);
 				XmlSerializer xs = new XmlSerializer(typeof(DownHistoryDataList));
-				xs.Serialize(fs,this);
-				fs.Close();
+				try{
+					xs.Serialize(fs,this);
+				}
+				finally{
+					fs.Close();
+				}
 				return true;
 			}
 			catch(Exception ex ){
@@ -69,8 +73,13 @@ namespace YourFileLinker.Types
 			try{
 				FileStream fs = new FileStream(fileName,FileMode.Open);
 				xs = new XmlSerializer(typeof(DownHistoryDataList));
-				DownHistoryDataList wkList  =(DownHistoryDataList)xs.Deserialize(fs);
-				fs.Close();
+				DownHistoryDataList wkList;
+				try{
+					wkList  =(DownHistoryDataList)xs.Deserialize(fs);
+				}
+				finally{
+					fs.Close();
+				}
 				this.List.Clear();
 				
 				foreach(DownHistoryData wkData in wkList){
@@ -113,7 +122,8 @@ namespace YourFileLinker.Types
 
 		/// <summary>
 		/// Removes entries whose DOWN_TIME is earlier than limite. With backupFlag set, they are
-		/// first appended to fileName as "url,filename" CSV lines in Shift_JIS.
+		/// first appended to fileName as "url,filename" CSV lines in Shift_JIS, and kept when that
+		/// write fails.
 		/// </summary>
 		public void DeleteBeforeHistory(DateTime limite,bool backupFlag,string fileName){
 			ArrayList tempList = new ArrayList();
@@ -124,30 +134,27 @@ namespace YourFileLinker.Types
 						data = Utility.EncodeCSVField(wkData.URL)+","+ Utility.EncodeCSVField(wkData.FILENAME);
 						tempList.Add(data);
 					}
-					// An empty URL marks the entry for the removal pass below, because List cannot
-					// be changed while it is being enumerated. An entry that already had an empty
-					// URL is removed too.
-					wkData.URL = "";
+				}
+			}
+			if(tempList.Count > 0){
+				try{
+					// The true argument appends, so repeated pruning adds to one backup file.
+					using(StreamWriter sw = new StreamWriter(fileName ,true ,Encoding.GetEncoding("Shift_JIS"))){
+						foreach(string wkStr in tempList){
+							sw.WriteLine(wkStr);
+						}
+						sw.Flush();
+					}
+				}
+				catch(Exception ex ){
+					Utility.FileLog(ex.ToString());
+					return;
 				}
 			}
 			// Walks backwards so each removal does not shift indexes that are still to be visited.
 			for(int i = this.List.Count-1;i>=0;i--){
 				DownHistoryData wkData = (DownHistoryData)this.List[i];
-				if(wkData.URL.CompareTo("")==0)this.List.Remove(wkData);
-			}
-			if(tempList.Count > 0){
-				try{
-					// The true argument appends, so repeated pruning adds to one backup file.
-					StreamWriter sw = new StreamWriter(fileName ,true ,Encoding.GetEncoding("Shift_JIS"));
-					foreach(string wkStr in tempList){
-						sw.WriteLine(wkStr);
-					}
-					sw.Flush();
-					sw.Close();
-				}
-				catch(Exception ex ){
-					Utility.FileLog(ex.ToString());
-				}
+				if(limite.CompareTo(wkData.DOWN_TIME)>0)this.List.Remove(wkData);
 			}
 		}
 		/// <summary>
@@ -156,14 +163,14 @@ namespace YourFileLinker.Types
 		public bool WriteTextFile(string fileName){
 
 			try{
-				StreamWriter sw = new StreamWriter(fileName ,false ,Encoding.GetEncoding("Shift_JIS"));
-				string data;
-				foreach(DownHistoryData wkData in this.List){
-					data = Utility.EncodeCSVField(wkData.URL)+","+ Utility.EncodeCSVField(wkData.FILENAME);
-					sw.WriteLine(data);
-				
+				using(StreamWriter sw = new StreamWriter(fileName ,false ,Encoding.GetEncoding("Shift_JIS"))){
+					string data;
+					foreach(DownHistoryData wkData in this.List){
+						data = Utility.EncodeCSVField(wkData.URL)+","+ Utility.EncodeCSVField(wkData.FILENAME);
+						sw.WriteLine(data);
+					
+					}
 				}
-				sw.Close();
 			}
 			catch(Exception ex){
 				Utility.FileLog(ex.ToString());

@@ -66,8 +66,14 @@ namespace YourFileLinker.Types
 				FileStream fs = new FileStream(fileName, FileMode.Create);
 
 				XmlSerializer ser = new XmlSerializer(typeof(DownloadDataList));
-				ser.Serialize( fs, this );
-				fs.Close();
+				try
+				{
+					ser.Serialize( fs, this );
+				}
+				finally
+				{
+					fs.Close();
+				}
 			}
 			catch (Exception ex)
 			{
@@ -91,8 +97,15 @@ namespace YourFileLinker.Types
 				XmlSerializer ser = new XmlSerializer(typeof(DownloadDataList));
 				// The file is deserialized into a separate list first. If reading fails, this list
 				// keeps its current contents.
-				DownloadDataList list = (DownloadDataList)ser.Deserialize( fs );
-				fs.Close();
+				DownloadDataList list;
+				try
+				{
+					list = (DownloadDataList)ser.Deserialize( fs );
+				}
+				finally
+				{
+					fs.Close();
+				}
 
 				// The list is cleared only after a successful read, then refilled through Add.
 				List.Clear();

@@ -22,10 +22,10 @@ namespace YFLSpooler
 		public bool SaveFile(string fileName) {
 			try
 			{
-				System.IO.StreamWriter sw = new System.IO.StreamWriter(fileName, false, System.Text.Encoding.GetEncoding(932));
-				sw.WriteLine(URL);
-				sw.Flush();
-				sw.Close();
+				using(System.IO.StreamWriter sw = new System.IO.StreamWriter(fileName, false, System.Text.Encoding.GetEncoding(932))){
+					sw.WriteLine(URL);
+					sw.Flush();
+				}
 				return true;
 			}
 			catch (Exception ){
@@ -36,15 +36,16 @@ namespace YFLSpooler
 
 		#region テキスト取込
 		/// <summary>
-		/// Reads only the first line. URL becomes null when the file is empty.
+		/// Reads only the first line. An empty file is a failed read: URL becomes null and false is
+		/// returned.
 		/// </summary>
 		public bool LoadFile(string fileName){
 
 			try{
-				System.IO.StreamReader sr = new System.IO.StreamReader(fileName ,System.Text.Encoding.GetEncoding(932 ));
-				URL = sr.ReadLine();
-				sr.Close();
-				return true;
+				using(System.IO.StreamReader sr = new System.IO.StreamReader(fileName ,System.Text.Encoding.GetEncoding(932 ))){
+					URL = sr.ReadLine();
+				}
+				return URL != null;
 			}
 			catch(Exception ){
 				return false;
