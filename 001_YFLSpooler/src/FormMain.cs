@@ -46,8 +46,7 @@ namespace YFLSpooler
                     return;
                 }
 
-                // A page that loads but holds no matching links still returns true, so nothing is
-                // queued yet the downloader is started.
+                // A page that loads but holds no matching links fails too.
                 if (!GetMovieURLS(url, list))
                 {
                     MessageBox.Show("動画ファイルの抽出に失敗しました");
@@ -96,7 +95,10 @@ namespace YFLSpooler
                         string fileName = string.Format(@"{0}\{1}_{2:D4}.txt", spoolPath, preFileName, num);
 
                         // 書き込む
-                        spool.SaveFile(fileName);
+                        if (!spool.SaveFile(fileName))
+                        {
+                            MessageBox.Show("スプールへの書き込みに失敗しました\r\n" + sUrl);
+                        }
 
                         // 番号を増やす
                         num++;
@@ -104,8 +106,8 @@ namespace YFLSpooler
                 }
                 catch (Exception ex)
                 {
-                    // Leaving here skips ReleaseMutex and Close and never starts the downloader.
-                    return;
+                    // The mutex is still released and the downloader started below.
+                    MessageBox.Show("スプールへの書き込みに失敗しました\r\n" + ex.Message);
                 }
 
                 // 排他を開放
@@ -240,6 +242,14 @@ namespace YFLSpooler
                         break;
                     }
 
+                    // 拡張子までの間で URL が切れていれば、このリンクは飛ばす
+                    int cutPos = html.IndexOfAny(new char[] { '"', '\'', '<', '>', ' ', '\t', '\r', '\n' }, pos, exPos - pos);
+                    if (cutPos >= 0)
+                    {
+                        startPos = cutPos;
+                        continue;
+                    }
+
                     // URL を作成
                     string url2 = "http://" + html.Substring(pos, exPos - pos + 4);
 
@@ -250,7 +260,7 @@ namespace YFLSpooler
                     startPos = exPos + 4;
                 }
 
-                return true;
+                return list.Count > 0;
             }
             catch (Exception ex)
             {
@@ -270,20 +280,21 @@ namespace YFLSpooler
         {
             try
             {
-                WebClient getter;
-                getter = new WebClient();
-                getter.Headers.Add("Accept-Language: en-us");
+                using (WebClient getter = new WebClient())
+                {
+                    getter.Headers.Add("Accept-Language: en-us");
 
-                System.IO.Stream strResponse;
-                strResponse = getter.OpenRead(url);
+                    using (System.IO.Stream strResponse = getter.OpenRead(url))
+                    {
+                        System.IO.StreamReader strResponseReader;
+                        strResponseReader = new System.IO.StreamReader(strResponse, System.Text.Encoding.GetEncoding( charSet ));
+                        string strResult;
+                        strResult = strResponseReader.ReadToEnd();
+                        strResponseReader.Close();
 
-                System.IO.StreamReader strResponseReader;
-                strResponseReader = new System.IO.StreamReader(strResponse, System.Text.Encoding.GetEncoding( charSet ));
-                string strResult;
-                strResult = strResponseReader.ReadToEnd();
-                strResponseReader.Close();
-
-                return strResult;
+                        return strResult;
+                    }
+                }
             }
             catch (Exception ex)
             {

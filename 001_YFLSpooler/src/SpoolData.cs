@@ -21,12 +21,12 @@ namespace YFLSpooler
             {
                 // Code page 932 is used both here and in LoadFile, so writer and reader must
                 // change together or non-ASCII characters will be misread.
-                StreamWriter wr = new StreamWriter(fileName, false, Encoding.GetEncoding(932));
+                using (StreamWriter wr = new StreamWriter(fileName, false, Encoding.GetEncoding(932)))
+                {
+                    wr.WriteLine(URL);
 
-                wr.WriteLine(URL);
-                
-                wr.Flush();
-                wr.Close();
+                    wr.Flush();
+                }
 
                 return true;
             }
