@@ -24,12 +24,12 @@ namespace YourFileLinker.Tests
 		{
 			string dir = TestSupport.TempDir();
 			string wmv = "http://www.example.com/動画.wmv";
-			TestSupport.Start(dir, "YFLSpooler.exe", null, wmv).WaitForExit();
+			Assert.True(TestSupport.Start(dir, "YFLSpooler.exe", null, wmv).WaitForExit(30000));
 			string file = Directory.GetFiles(Path.Combine(dir, "Spool"))[0];
 			Assert.Equal(Encoding.GetEncoding(932).GetBytes(wmv + Environment.NewLine), File.ReadAllBytes(file));
 
 			System.Threading.Thread.Sleep(200);	// ファイル名は 0.1 秒単位の時刻
-			TestSupport.Start(dir, "YFLSpooler.exe", null, "http://www.YouTube.com/watch?v=abc").WaitForExit();
+			Assert.True(TestSupport.Start(dir, "YFLSpooler.exe", null, "http://www.YouTube.com/watch?v=abc").WaitForExit(30000));
 			Assert.Equal(new[] { wmv, "http://www.YouTube.com/watch?v=abc" }, SpooledUrls(dir));
 		}
 
@@ -37,7 +37,7 @@ namespace YourFileLinker.Tests
 		public void NoArgumentSpoolsNothing()
 		{
 			string dir = TestSupport.TempDir();
-			TestSupport.Start(dir, "YFLSpooler.exe", null).WaitForExit();
+			Assert.True(TestSupport.Start(dir, "YFLSpooler.exe", null).WaitForExit(30000));
 			Assert.False(Directory.Exists(Path.Combine(dir, "Spool")));
 		}
 

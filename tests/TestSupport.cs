@@ -89,9 +89,18 @@ namespace YourFileLinker.Tests
 			f.DialogResult = result;
 		}
 
+		/// <summary>OK buttons already shown when the last program was started: dialogs of this process that its tests have closed stay mapped until it next runs its queue.</summary>
+		static string[] okBefore = new string[0];
+
+		static string[] OkWindows()
+		{
+			return XDoTool("search --onlyvisible --name ^OK$").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+		}
+
 		/// <summary>Starts a program of bin/ copied alone into dir, under mono, as a browser would.</summary>
 		public static Process Start(string dir, string exe, string proxy, params string[] args)
 		{
+			okBefore = OkWindows();
 			File.Copy(BinFile(exe), Path.Combine(dir, exe), true);
 			ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + exe + "\" " + string.Join(" ", Array.ConvertAll(args, a => "\"" + a + "\"")));
 			psi.WorkingDirectory = dir;
@@ -132,13 +141,16 @@ namespace YourFileLinker.Tests
 		{
 			DateTime end = DateTime.Now.AddSeconds(seconds);
 			string w;
-			while ((w = XDoTool("search --onlyvisible --name ^OK$").Split('\n')[0]) == "") {
+			while ((w = Array.Find(OkWindows(), x => Array.IndexOf(okBefore, x) < 0)) == null) {
 				if (proc.HasExited || DateTime.Now > end) return false;
 				System.Threading.Thread.Sleep(300);
 			}
 			XDoTool("mousemove --window " + w + " 5 5 click 1");
-			while (!proc.HasExited && XDoTool("search --onlyvisible --name ^OK$").Contains(w))
+			end = DateTime.Now.AddSeconds(10);
+			while (!proc.HasExited && Array.IndexOf(OkWindows(), w) >= 0) {
+				Assert(DateTime.Now < end, "the dialog did not close");
 				System.Threading.Thread.Sleep(100);
+			}
 			return true;
 		}
 
