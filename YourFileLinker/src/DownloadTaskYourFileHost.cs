@@ -7,13 +7,11 @@ namespace YourFileLinker
 {
 	/// <summary>
 	/// Runs one download on a worker thread. downData and historyList are changed under lockObject,
-	/// which other threads share. It posts WM_END_DOWNLOAD_TASK with taskID: -1 on an early exit,
-	/// an exception or an interrupted download, and 0 when the file is saved.
+	/// which other threads share. It posts WM_TASK_END with taskID: FAILURE on an early exit, an
+	/// exception or an interrupted download, and SUCCESS when the file is saved.
 	/// </summary>
 	internal class DownloadTaskYourFileHost
 	{
-		// ダウンロードタスク終了通知メッセージ
-		private const uint WM_END_DOWNLOAD_TASK = 1028;
 		// ダウンロードデータ
 		private DownloadData downData;
 		// ダウンロード履歴
@@ -81,10 +79,10 @@ namespace YourFileLinker
 				if(!System.IO.Directory.Exists(saveHolder)){
 					Utility.PushLog(targetFileName + " : [Error] 保存先のフォルダが存在しません");
 					lock(this.lockObject){
-						downData.STATUS = (int)DownloadData._STATUS.ERROR;
+						downData.STATUS = DownloadData.STATUS_ERROR;
 					}
 					// メインウィンドウにエラー終了を通知
-					Utility.PostMessage(mainWnd,WM_END_DOWNLOAD_TASK,taskID,-1);
+					Utility.PostMessage(mainWnd,CmnDefs.WM_TASK_END,taskID,TaskResult.FAILURE);
 					return;
 				}
 
@@ -97,9 +95,9 @@ namespace YourFileLinker
 
 					Utility.PushLog(targetFileName + " : [ERROR]FLV検索に失敗");
 					lock(this.lockObject){
-						downData.STATUS =(int)DownloadData._STATUS.ERROR;
+						downData.STATUS =DownloadData.STATUS_ERROR;
 					}
-					Utility.PostMessage(mainWnd,WM_END_DOWNLOAD_TASK,taskID,-1);
+					Utility.PostMessage(mainWnd,CmnDefs.WM_TASK_END,taskID,TaskResult.FAILURE);
 
 
 					return;
@@ -114,10 +112,10 @@ namespace YourFileLinker
 				if(controler.DOWN_TASK_ABORT){
 					Utility.PushLog(targetFileName + " : 処理を中断しました");
 					lock(this.lockObject){
-						downData.STATUS = (int)DownloadData._STATUS.WAIT;
+						downData.STATUS = DownloadData.STATUS_WAIT;
 					}
 					// メインウィンドウにエラー終了を通知
-					Utility.PostMessage(mainWnd,WM_END_DOWNLOAD_TASK,taskID,-1);
+					Utility.PostMessage(mainWnd,CmnDefs.WM_TASK_END,taskID,TaskResult.FAILURE);
 					// タスク強制終了
 					return;
 				}
@@ -129,7 +127,7 @@ namespace YourFileLinker
 					Utility.PushLog(targetFileName + " : ダウンロード完了");
 					// ダウンロードデータ更新
 					lock(this.lockObject){
-						downData.STATUS = (int)DownloadData._STATUS.COMPLETE;
+						downData.STATUS = DownloadData.STATUS_SUCCESS;
 						// ダウンロード履歴に、未登録なら登録
 						if(!historyList.IsExistURL(downData.URL)){
 							DownHistoryData wkData = new DownHistoryData();
@@ -146,21 +144,21 @@ namespace YourFileLinker
 						// A download that was interrupted or failed has its progress reset and is
 						// marked REST.
 						downData.SIZE = 0;
-						downData.STATUS = (int)DownloadData._STATUS.REST;
+						downData.STATUS = DownloadData.STATUS_NEXT_WAIT;
 					}
-					Utility.PostMessage(mainWnd,WM_END_DOWNLOAD_TASK,taskID,-1);
+					Utility.PostMessage(mainWnd,CmnDefs.WM_TASK_END,taskID,TaskResult.FAILURE);
 					return;
 				}
 			}
 			catch(Exception ex){
 				Utility.PushLog(ex.ToString());
 				// メインウィンドウにエラー終了を通知
-				Utility.PostMessage(mainWnd,WM_END_DOWNLOAD_TASK,taskID,-1);
+				Utility.PostMessage(mainWnd,CmnDefs.WM_TASK_END,taskID,TaskResult.FAILURE);
 				return;
 			}
 			Utility.PushLog("");
 			// メインウィンドウに終了を通知
-			Utility.PostMessage(mainWnd,WM_END_DOWNLOAD_TASK,taskID,0);
+			Utility.PostMessage(mainWnd,CmnDefs.WM_TASK_END,taskID,TaskResult.SUCCESS);
 			
 			return;
 		}

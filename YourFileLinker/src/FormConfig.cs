@@ -283,7 +283,7 @@ namespace YourFileLinker
 		{
 			// The items must exist before UpdateView sets SelectedIndex.
 			cmbDownCount.Items.Clear();
-			for (int i=0; i < 10; i++)
+			for (int i=0; i < CmnDefs.MAX_DOWNLOAD_COUNT; i++)
 			{
 				cmbDownCount.Items.Add(i+1);
 			}

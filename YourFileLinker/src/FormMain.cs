@@ -35,7 +35,7 @@ namespace YourFileLinker
 		private static bool USE_IE_EXTENTION = false;
 		private const string IEEXTKEY = "Software\\Microsoft\\Internet Explorer\\MenuExt\\YourFileLinkerでダウンロードする(&L)";
 		private FormPreview previewForm = null;
-		private System.Threading.Thread[] downloadTaskThreads = new Thread[10];
+		private System.Threading.Thread[] downloadTaskThreads = new Thread[CmnDefs.MAX_DOWNLOAD_COUNT];
 		private System.Windows.Forms.MainMenu mainMenu1;
 		private System.Windows.Forms.MenuItem menuItem2;
 		private System.Windows.Forms.MenuItem menuAbout;
@@ -821,7 +821,7 @@ namespace YourFileLinker
 
 		/// <summary>
 		/// This runs on a background thread, so it never touches controls. It logs through Utility
-		/// and tells the form about a newer version by posting 1026 to mainWnd, the form's handle
+		/// and tells the form about a newer version by posting WM_NEW_VERSION to mainWnd, the form's handle
 		/// taken on the UI thread.
 		/// </summary>
 		private void threadVersionCheck(object mainWnd)
@@ -848,8 +848,8 @@ namespace YourFileLinker
 				int newVersion = int.Parse(newVersionNo);
 
 				//--- 本体ウインドウにメッセージ送信
-				if(newVersion>159) {
-					Utility.PostMessage((IntPtr)mainWnd,1026,0,0);
+				if(newVersion>CmnDefs.APP_VERSION) {
+					Utility.PostMessage((IntPtr)mainWnd,CmnDefs.WM_NEW_VERSION,0,0);
 				}
 
 				//--- ログ
@@ -973,7 +973,7 @@ namespace YourFileLinker
     #region onUserMessage
 
     /// <summary>
-    /// Messages 1025 to 1028 are private window messages (WM_USER 1024 plus 1 to 4). They are
+    /// WM_LOG to WM_TASK_END are private window messages (WM_USER plus 1 to 4). They are
     /// posted from worker threads and handled here, so every UI update runs on the form's thread.
     /// The base handler runs first so normal form processing is not delayed.
     /// </summary>
@@ -981,18 +981,18 @@ namespace YourFileLinker
 		{
 			base.WndProc (ref m);
 
-			if(m.Msg==1025)
+			if(m.Msg==CmnDefs.WM_LOG)
 				OnLog();
 
-			if(m.Msg==1026)
+			if(m.Msg==CmnDefs.WM_NEW_VERSION)
 				OnNewVersion();
 
-			if(m.Msg==1027)
+			if(m.Msg==CmnDefs.WM_USER_CLOSE)
 				OnUserClose();
 
       // WParam carries the thread slot index and LParam the task result, as posted by a download
       // task when it finishes.
-      if (m.Msg == 1028)
+      if (m.Msg == CmnDefs.WM_TASK_END)
         OnTaskEnd(m.WParam.ToInt32(), m.LParam.ToInt32());
 		}
 
@@ -1515,7 +1515,7 @@ namespace YourFileLinker
 
 		/// <summary>
 		/// Closing is cancelled while downloads run, because the state may only be saved after the
-		/// workers stop. The actual shutdown is deferred to OnUserClose through message 1027, so
+		/// workers stop. The actual shutdown is deferred to OnUserClose through WM_USER_CLOSE, so
 		/// this handler does not block inside the close event.
 		/// </summary>
 		private void FormMain_Closing(object sender, System.ComponentModel.CancelEventArgs e)
@@ -1536,12 +1536,12 @@ namespace YourFileLinker
 			Log("ターミネート処理開始");
 
 			//--- ユーザーメッセージ
-			Utility.PostMessage(Handle, 1027, 0, 0);
+			Utility.PostMessage(Handle, CmnDefs.WM_USER_CLOSE, 0, 0);
 		}
 
 		/// <summary>
 		/// Closing is split into steps. The abort flag is set first so the workers stop, and then
-		/// every worker thread is joined. If the preview window is still open, 1027 is posted again
+		/// every worker thread is joined. If the preview window is still open, WM_USER_CLOSE is posted again
 		/// after a short pause, so this repeats until OnCloseingNotify has cleared previewForm.
 		/// Only after that is WM_CLOSE posted, and FormMain_Closing then finds no running threads
 		/// and saves.
@@ -1563,7 +1563,7 @@ namespace YourFileLinker
 			if(previewForm!=null) {
 				Thread.Sleep(100);
 				
-				Utility.PostMessage(Handle, 1027, 0, 0);
+				Utility.PostMessage(Handle, CmnDefs.WM_USER_CLOSE, 0, 0);
 				return;
 			}
 
@@ -1599,29 +1599,29 @@ namespace YourFileLinker
 		private bool SaveStatus()
 		{
 			string basePath = Application.StartupPath+"\\";
-			config.SaveFile( basePath + "Config.xml" );
-			downList.SaveFile( basePath + "DownloadList.xml" );
+			config.SaveFile( basePath + CmnDefs.CONFIG_FILE );
+			downList.SaveFile( basePath + CmnDefs.DOWNLOADLIST_FILE );
 			//--- 古いログを削除
 			DateTime dtCancel = DateTime.Now;
 			// Entries older than HISTORY_PERIOD days are removed before saving. Example: a period
 			// of 30 keeps the last 30 days.
 			dtCancel = dtCancel.AddDays( -config.HISTORY_PERIOD );
-			historyList.DeleteBeforeHistory(dtCancel, config.HISTORY_BACKUP, "HistoryOld.txt");
-			historyList.SaveFile( basePath + "History.xml" );
+			historyList.DeleteBeforeHistory(dtCancel, config.HISTORY_BACKUP, CmnDefs.HISTORY_BACKUP_FILE);
+			historyList.SaveFile( basePath + CmnDefs.HISTORY_FILE );
 			return true;
 		}
 
 		private bool LoadStatus()
 		{
 			string basePath = Application.StartupPath+"\\";
-			if(!config.LoadFile( basePath + "Config.xml" )) {
+			if(!config.LoadFile( basePath + CmnDefs.CONFIG_FILE )) {
 				Log("コンフィグ設定が新規作成されました");
 			}
-			if(!downList.LoadFile( basePath + "DownloadList.xml" )) {
+			if(!downList.LoadFile( basePath + CmnDefs.DOWNLOADLIST_FILE )) {
 				Log("ダウンロードリストを初期化しました");
 				downList.Clear();
 			}
-			if(!historyList.LoadFile( basePath + "History.xml" )) {
+			if(!historyList.LoadFile( basePath + CmnDefs.HISTORY_FILE )) {
 				Log("ダウンロード履歴を初期化しました");
 				historyList.Clear();
 			}
@@ -1730,10 +1730,10 @@ namespace YourFileLinker
 
 			//--- 保存フォルダーの存在を確認
 			if(!System.IO.Directory.Exists(config.DOWN_HOLDER)) {
-				StatusLog(1);
+				StatusLog(CmnDefs.SLOG_HOLDER);
 				return;
 			}
-			StatusLog(0);
+			StatusLog(CmnDefs.SLOG_NORMAL);
 
 			//--- ダウンロードを追加
       if (!AddDownloadTask(ddata, freeTask))
@@ -1745,8 +1745,8 @@ namespace YourFileLinker
     #region 空きスレッド取得
     private int GetExistDownloadFreeThread()
 		{
-			// Only the first DOWNLOAD_TASK_COUNT slots of the 10-element array are used. The
-			// config value must therefore not exceed 10, or indexing throws.
+			// Only the first DOWNLOAD_TASK_COUNT slots of the MAX_DOWNLOAD_COUNT-element array are
+			// used. The config value must therefore not exceed it, or indexing throws.
 			for(int ii=0; ii<config.DOWNLOAD_TASK_COUNT; ii++) {
 				if(downloadTaskThreads[ii]==null)
 					return ii;
@@ -1882,7 +1882,7 @@ namespace YourFileLinker
 
     #region ダウンロードタスク終了処理
     /// <summary>
-    /// This runs on the UI thread after a worker posts 1028. Join waits for the worker to exit
+    /// This runs on the UI thread after a worker posts WM_TASK_END. Join waits for the worker to exit
     /// before its slot is cleared. Once the slot is null, GetExistDownloadFreeThread and IsRunning
     /// see it as free.
     /// </summary>
@@ -1905,7 +1905,7 @@ namespace YourFileLinker
     private int StatusLog_Back;
     /// <summary>
     /// Status-bar text is rewritten only when the message number changes, so repeated ticks do not
-    /// flicker. The value 1 means the folder is missing, and any other value clears the text.
+    /// flicker. SLOG_HOLDER means the folder is missing, and any other value clears the text.
     /// </summary>
     private void StatusLog(int logNo)
 		{
@@ -1915,7 +1915,7 @@ namespace YourFileLinker
 
 
 			switch(logNo) {
-				case 1:
+				case CmnDefs.SLOG_HOLDER:
 					sPanel2.Text = "ダウンロードフォルダを設定してください";
 					break;
 				default:
@@ -2167,7 +2167,7 @@ namespace YourFileLinker
 				// Entries removed in the editor are appended to HistoryOld.txt only when backup is
 				// enabled. The file path is relative to the current directory.
 				if(config.HISTORY_BACKUP && backupList.Count>0) {
-					StreamWriter oldFile = new StreamWriter("HistoryOld.txt",
+					StreamWriter oldFile = new StreamWriter(CmnDefs.HISTORY_BACKUP_FILE,
 						true,
 						System.Text.Encoding.GetEncoding("Shift_JIS"));
 

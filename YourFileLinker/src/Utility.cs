@@ -238,9 +238,9 @@ namespace YourFileLinker
 			lock( pushLogLocker )
 			{
 				pushLogBank.Add( txt ) ;
-				// Posted inside the lock so each queued entry has a matching 0x401 message; the
+				// Posted inside the lock so each queued entry has a matching WM_LOG message; the
 				// window is expected to call PopLog once per message.
-				PostMessage( logListener , 0x0400+1 , 0 , 0 );
+				PostMessage( logListener , CmnDefs.WM_LOG , 0 , 0 );
 			}
 		}
 		/// <summary>

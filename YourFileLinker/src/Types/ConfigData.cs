@@ -74,8 +74,8 @@ namespace YourFileLinker.Types {
 		/// Only the task count is limited. For example, 15 becomes 10 and 0 or -3 becomes 1.
 		/// </summary>
 		private void CheckData(ConfigData data) {
-			if(data.DOWNLOAD_TASK_COUNT > 10) {
-				data.DOWNLOAD_TASK_COUNT = 10;
+			if(data.DOWNLOAD_TASK_COUNT > CmnDefs.MAX_DOWNLOAD_COUNT) {
+				data.DOWNLOAD_TASK_COUNT = CmnDefs.MAX_DOWNLOAD_COUNT;
 			}
 			if(data.DOWNLOAD_TASK_COUNT <= 0) {
 				data.DOWNLOAD_TASK_COUNT = 1;
