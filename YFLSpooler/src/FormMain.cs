@@ -55,11 +55,9 @@ namespace YFLSpooler
             }
 
             // ただ一つのミューテックスを作る
-            string MutexOnlyOneName;
-            MutexOnlyOneName = "YFLSpooler";
             // This named mutex serializes spool writes between concurrent instances; the wait
             // below gives up after 10 seconds.
-            Mutex MutexOnlyOne = new Mutex(false, MutexOnlyOneName);
+            Mutex MutexOnlyOne = new Mutex(false, "YFLSpooler");
 
             // 本体を開始
             if (MutexOnlyOne.WaitOne(10000, false))
@@ -123,11 +121,9 @@ namespace YFLSpooler
             MutexOnlyOne.Close();
 
             // 排他情報
-            string MutexOnlyBootYFLName;
-            MutexOnlyBootYFLName = "YourFileLinker";
             // This mutex name is only probed; if another process holds it, the downloader is taken
             // to be running and is not started again.
-            Mutex MutexOnlyBootYFL = new Mutex(false, MutexOnlyBootYFLName);
+            Mutex MutexOnlyBootYFL = new Mutex(false, "YourFileLinker");
 
             // 二重起動しないかチェック
             if (!MutexOnlyBootYFL.WaitOne(0, false))
@@ -143,11 +139,8 @@ namespace YFLSpooler
 
             try
             {
-                string bootPath;
-                bootPath = Application.StartupPath + @"\YourFileLinker.exe";
-
                 // Failures to launch are swallowed; the spool files stay in place.
-                Process.Start(bootPath);
+                Process.Start(Application.StartupPath + @"\YourFileLinker.exe");
             }
             catch (Exception ex)
             {

@@ -186,7 +186,6 @@ namespace YourFileLinker
 
 				// fullscreenUrlの抽出
 				int offset;
-				int offCount;
 				int start;
 				int end;
 				offset = REQUEST_VIR_ID.Length;

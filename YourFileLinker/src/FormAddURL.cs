@@ -219,7 +219,6 @@ namespace YourFileLinker
 			if(USE_BASE_NAME){
 				string wkData = Utility.TrimEdge(this.txbBaseName.Text);
 				if(wkData == ""){
-					Button btn = (Button)sender ;
 					MessageBox.Show("ベース名が設定されていません","報告",System.Windows.Forms.MessageBoxButtons.OK );
 					return;
 				}

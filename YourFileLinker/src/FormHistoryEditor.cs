@@ -187,11 +187,9 @@ namespace YourFileLinker
 			}
 
 			// 指定行の表示内容を調整
-			int No;
 			for(int i=0; i<historyList.Count; i++ )
 			{
-				No = i+1;
-				this.lsvHistory.Items[i].SubItems[0].Text = No.ToString();
+				this.lsvHistory.Items[i].SubItems[0].Text = (i+1).ToString();
 				this.lsvHistory.Items[i].SubItems[1].Text = historyList[i].DOWN_TIME.ToShortDateString();
 				this.lsvHistory.Items[i].SubItems[2].Text = historyList[i].URL;
 				this.lsvHistory.Items[i].SubItems[3].Text = historyList[i].FILENAME;

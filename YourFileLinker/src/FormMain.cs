@@ -754,10 +754,9 @@ namespace YourFileLinker
 		static void Main()
 		{
 			// 多重起動チェック
-			string appMutexname = "YourFileLinker";
 			// The named mutex allows only one running instance. WaitOne(0) tests it without
 			// blocking, and the mutex is released only after the message loop ends.
-			System.Threading.Mutex appMutex = new Mutex(false, appMutexname);
+			System.Threading.Mutex appMutex = new Mutex(false, "YourFileLinker");
 			if(appMutex.WaitOne(0, false)==true) {
         
 
@@ -1782,11 +1781,10 @@ namespace YourFileLinker
 			//--- FormMain 内に YFLSpooler.SpoolData の実態を作らなくてもいいですけどね。フィールドが１個じゃとってももったいないので。。
 
 			//--- EXE 多重起動ガード
-			string appMutexname = "YFLSpooler";
 			// The named mutex "YFLSpooler" is shared with the spooler process. Files are read only
 			// when the mutex can be taken without waiting; if the spooler holds it, this tick
 			// skips the folder and tries again on the next one.
-			Mutex appMutex = new Mutex(false, appMutexname);
+			Mutex appMutex = new Mutex(false, "YFLSpooler");
 			bool bMuteked = false;
 			try {
 				//--- ダウンロードプロセス起動中なら抜ける
@@ -2229,7 +2227,7 @@ namespace YourFileLinker
 						"情報",
 						MessageBoxButtons.OKCancel)==DialogResult.OK) {
 						nKjKey.SetValue("", htaPath);
-						nKjKey.SetValue("Contexts", UInt64.Parse("51"), RegistryValueKind.DWord);
+						nKjKey.SetValue("Contexts", 51, RegistryValueKind.DWord);
 						nKjKey.Close();
 						
 						//--- HumExt.htm 書き換え
@@ -2482,7 +2480,7 @@ WshShell.Run Chr(34) & """+appPath+@""" & Chr(34) & "" "" & Chr(34) & url & Chr(
 				//--- レジストリ add
 				RegistryKey nKjKey = Registry.CurrentUser.CreateSubKey(IEEXTKEY);
 				nKjKey.SetValue("", htaPath);
-				nKjKey.SetValue("Contexts", UInt64.Parse("51"), RegistryValueKind.DWord);
+				nKjKey.SetValue("Contexts", 51, RegistryValueKind.DWord);
 				nKjKey.Close();
 
 				//--- HumExt.htm 書き換え

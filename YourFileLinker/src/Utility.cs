@@ -256,7 +256,7 @@ namespace YourFileLinker
 				// empty log line.
 				if( pushLogBank.Count > 0 )
 				{
-					txt = (string) pushLogBank[0] ;
+					txt = pushLogBank[0] ;
 					pushLogBank.RemoveAt(0) ;
 				}
 			}

@@ -50,21 +50,21 @@ namespace YourFileLinker.Types
 
 			switch(status){
 				// 処理待ち
-				case (int)DownloadData._STATUS.WAIT:
+				case STATUS_WAIT:
 					return "待機中";
 					// ダウンロード処理中
-				case  (int)DownloadData._STATUS.DOWNLOAD:
+				case STATUS_WORK:
 					return "取得中";
 					// ダウンロード完了
-				case  (int)DownloadData._STATUS.COMPLETE:
+				case STATUS_SUCCESS:
 					return "完了";
 					// 後回し
-				case  (int)DownloadData._STATUS.REST:
+				case STATUS_NEXT_WAIT:
 					return "後回し";
-				case  (int)DownloadData._STATUS.ERROR:
+				case STATUS_ERROR:
 					return "エラー";
 					// 処理中中断
-				case  (int)DownloadData._STATUS.OVER_TASK:
+				case STATUS_ALERADY_DUMMY:
 					return "取り消し";
 				default:
 					break;	
