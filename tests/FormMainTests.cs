@@ -177,7 +177,7 @@ namespace YourFileLinker.Tests
 			Task(form, "http://a/1", DownloadData.STATUS_WAIT);
 			Task(form, "http://a/2", DownloadData.STATUS_WORK);
 			Task(form, "http://a/3", DownloadData.STATUS_SUCCESS);
-			Task(form, "http://a/4", DownloadData.STATUS_ALERADY_DUMMY);
+			Task(form, "http://a/4", DownloadData.STATUS_ALREADY_DUMMY);
 			Task(form, "http://a/5", DownloadData.STATUS_ERROR);
 			Task(form, "http://a/6", DownloadData.STATUS_NEXT_WAIT);
 			Select(form, 0, 1);

@@ -170,10 +170,10 @@ namespace YFLSpooler
             }
 
             // 全部大文字に変換する
-            string htmlUpper = url.ToUpper();
+            string urlUpper = url.ToUpper();
 
             // Youtubeもハンドル
-            int pos = htmlUpper.IndexOf("YOUTUBE.COM");
+            int pos = urlUpper.IndexOf("YOUTUBE.COM");
 
             // Any URL containing youtube.com, at any position and in any case, is queued as is.
             if (pos >= 0 )

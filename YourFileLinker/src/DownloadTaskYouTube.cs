@@ -169,9 +169,9 @@ namespace YourFileLinker
 		/// <returns>flvURL(失敗時空白)</returns>
 		private string searchVideoURL(string url)
 		{
-			const string REQUEST_VIR_ID = "fullscreenUrl = '";
+			const string REQUEST_FULLSCREEN_URL = "fullscreenUrl = '";
 			const string REQUEST_BASE_URL = "BASE_YT_URL=";
-			const string REQUEST_REQUEST_VIDEO_ID = "video_id=";
+			const string REQUEST_VIDEO_ID = "video_id=";
 			const string REQUEST_T = "t=";
 			const string REQUEST_TITLE = "title=";
 
@@ -188,8 +188,8 @@ namespace YourFileLinker
 				int offset;
 				int start;
 				int end;
-				offset = REQUEST_VIR_ID.Length;
-				start = videoHTML.IndexOf(REQUEST_VIR_ID);
+				offset = REQUEST_FULLSCREEN_URL.Length;
+				start = videoHTML.IndexOf(REQUEST_FULLSCREEN_URL);
 				if( start == -1 )
 				{
 					return "";
@@ -208,8 +208,8 @@ namespace YourFileLinker
 				string baseURL = fullscreenURL.Substring(start,end-start);
 
 				// VIDEO_IDの抽出
-				offset = REQUEST_REQUEST_VIDEO_ID.Length;
-				start = fullscreenURL.IndexOf( REQUEST_REQUEST_VIDEO_ID, start );
+				offset = REQUEST_VIDEO_ID.Length;
+				start = fullscreenURL.IndexOf( REQUEST_VIDEO_ID, start );
 				start += offset;
 				end = fullscreenURL.IndexOf( "&", start );
 				string requestVideoID = fullscreenURL.Substring(start,end-start);
@@ -260,17 +260,17 @@ namespace YourFileLinker
 			try
 			{
 				HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
-				using( WebResponse tmpd1 = req.GetResponse() )
+				using( WebResponse response = req.GetResponse() )
 				{
 					// FLVファイルサイズ抽出
-					int flvSize = this.GetFlvFileSize( tmpd1.Headers.ToString() );
+					int flvSize = this.GetFlvFileSize( response.Headers.ToString() );
 					lock(this.lockObject)
 					{
 						this.downData.FLV_SIZE = flvSize;
 					}
 
 					// 通信準備
-					Stream res = tmpd1.GetResponseStream();
+					Stream res = response.GetResponseStream();
 					BufferedStream bres = new BufferedStream( res );
 
 					using( FileStream fStream = new FileStream(fileName,FileMode.Create,FileAccess.Write) )

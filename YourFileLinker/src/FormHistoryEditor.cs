@@ -204,7 +204,7 @@ namespace YourFileLinker
 		/// <param name="orgHistoryList"></param>
 		public void SetHistoryList( DownHistoryDataList orgHistoryList )
 		{
-			this.historyList.CopyTo( orgHistoryList );
+			this.historyList.CopyFrom( orgHistoryList );
 		}
 
 		/// <summary>
@@ -213,7 +213,7 @@ namespace YourFileLinker
 		/// <param name="outHistoryList"></param>
 		public void GetHistoryList( DownHistoryDataList outHistoryList )
 		{
-			outHistoryList.CopyTo( this.historyList );
+			outHistoryList.CopyFrom( this.historyList );
 		}
 
 		/// <summary>

@@ -937,7 +937,7 @@ namespace YourFileLinker
 		/// on a lower-cased copy, while the pieces copied out come from the original text. Example:
 		/// "a&amp;AMP;b" becomes "a&amp;b". Text with no match is returned unchanged.
 		/// </summary>
-		private string convertAnp(string txt)
+		private string convertAmp(string txt)
 		{
 			string newtxt = "";
 			string extText = txt.ToLower();
@@ -1117,7 +1117,7 @@ namespace YourFileLinker
 				}
 
 				//--- NP 処理
-				orgUrl = convertAnp(orgUrl);
+				orgUrl = convertAmp(orgUrl);
 
 				//--- URL Type 取得
 				System.Int32 dlType = UrlDataTypeUtility.GetUrlDataType(orgUrl);
@@ -1145,7 +1145,7 @@ namespace YourFileLinker
 				//--- 既存のURL？
 				bool bIsExist;
 				// The duplicate check and the Add run under a single lock, so no worker can change
-				// the lists between them. A duplicate is still added, but as STATUS_ALERADY_DUMMY,
+				// the lists between them. A duplicate is still added, but as STATUS_ALREADY_DUMMY,
 				// so it is shown and never downloaded.
 				lock(TaskListLock) {
 					bIsExist = false;
@@ -1157,7 +1157,7 @@ namespace YourFileLinker
 					//--- 登録
 					DownloadData data = new DownloadData();
 					if (bIsExist)
-						data.STATUS = DownloadData.STATUS_ALERADY_DUMMY;
+						data.STATUS = DownloadData.STATUS_ALREADY_DUMMY;
 					else
 						data.STATUS = DownloadData.STATUS_WAIT;
 					data.URL = orgUrl;
@@ -1205,7 +1205,7 @@ namespace YourFileLinker
 			}
 
 			//--- NP 処理
-			orgUrl = convertAnp(orgUrl);
+			orgUrl = convertAmp(orgUrl);
 
 			//--- URL Type 取得
 			System.Int32 dlType = UrlDataTypeUtility.GetUrlDataType(orgUrl);
@@ -1235,7 +1235,7 @@ namespace YourFileLinker
 				//--- 登録
 				DownloadData data = new DownloadData();
 				if (bIsExist)
-					data.STATUS = DownloadData.STATUS_ALERADY_DUMMY;
+					data.STATUS = DownloadData.STATUS_ALREADY_DUMMY;
 				else
 					data.STATUS = DownloadData.STATUS_WAIT;
 				data.URL = orgUrl;
@@ -1309,7 +1309,7 @@ namespace YourFileLinker
 				foreach(DownloadData data in downList){
 					if(data.STATUS == DownloadData.STATUS_SUCCESS)
 						data.STATUS = DownloadData.STATUS_TO_DELETE;
-					else if(data.STATUS == DownloadData.STATUS_ALERADY_DUMMY)
+					else if(data.STATUS == DownloadData.STATUS_ALREADY_DUMMY)
 						data.STATUS = DownloadData.STATUS_TO_DELETE;
 				}
 				//--- 逆からまとめて削除
@@ -1349,7 +1349,7 @@ namespace YourFileLinker
 						case DownloadData.STATUS_SUCCESS:
 						case DownloadData.STATUS_ERROR:
 						case DownloadData.STATUS_NEXT_WAIT:
-						case DownloadData.STATUS_ALERADY_DUMMY:
+						case DownloadData.STATUS_ALREADY_DUMMY:
 							downList[idx].STATUS = DownloadData.STATUS_WAIT;
 							downList[idx].SIZE = 0;
 							downList[idx].FLV_URL = "";
@@ -1785,12 +1785,12 @@ namespace YourFileLinker
 			// when the mutex can be taken without waiting; if the spooler holds it, this tick
 			// skips the folder and tries again on the next one.
 			Mutex appMutex = new Mutex(false, "YFLSpooler");
-			bool bMuteked = false;
+			bool bMutexLocked = false;
 			try {
 				//--- ダウンロードプロセス起動中なら抜ける
 				if(appMutex.WaitOne(0, false)==true) {
 					//--- EXE 多重起動ガード ● LOCK
-					bMuteked = true;
+					bMutexLocked = true;
 
 					YFLSpooler.SpoolData spoolData = new YFLSpooler.SpoolData();
 					foreach(string fileName in fileList) {
@@ -1818,7 +1818,7 @@ namespace YourFileLinker
 			}
 			finally {
 				//--- EXE 多重起動ガード ロック解除
-				if(bMuteked) {
+				if(bMutexLocked) {
 					appMutex.ReleaseMutex();
 				}
 				appMutex.Close();
@@ -2047,7 +2047,7 @@ namespace YourFileLinker
 					//--- リンク保存
 					DownLinkData linkData = new DownLinkData();
 					linkData.INDEX = i;
-					linkData.DATA_TYPE = DownLinkData.TYPE_BAESNAME;
+					linkData.DATA_TYPE = DownLinkData.TYPE_BASENAME;
 					linkData.LINK_DATA = linkStr;
 					linkList.Add(linkData);
 
@@ -2071,7 +2071,7 @@ namespace YourFileLinker
 							bIsExist = true;
 
 						if (bIsExist)
-							data.DATA_TYPE = DownLinkData.TYPE_LINK_ALERADY;
+							data.DATA_TYPE = DownLinkData.TYPE_LINK_ALREADY;
 					}
 
 					//--- 登録
@@ -2080,7 +2080,7 @@ namespace YourFileLinker
 					// Titles and links are walked in page order. Each title restarts numbering at
 					// 001. Links that appear before any title have no base name and are skipped.
 					for (int i=0; i<linkList.Count; i++) {
-						if (linkList[i].DATA_TYPE == DownLinkData.TYPE_BAESNAME) {
+						if (linkList[i].DATA_TYPE == DownLinkData.TYPE_BASENAME) {
 							useBaseName = Utility.ModifyUseableFileName(linkList[i].LINK_DATA);
 							totalcnt = 1;
 							continue;
@@ -2099,7 +2099,7 @@ namespace YourFileLinker
 						if (linkList[i].DATA_TYPE == DownLinkData.TYPE_LINK)
 							ddata.STATUS = DownloadData.STATUS_WAIT;
 						else
-							ddata.STATUS = DownloadData.STATUS_ALERADY_DUMMY;
+							ddata.STATUS = DownloadData.STATUS_ALREADY_DUMMY;
 						downList.Add(ddata);
 
 						totalcnt++;
@@ -2218,17 +2218,17 @@ namespace YourFileLinker
 				string htaPath = exePath+"\\HumExt.htm";
 		
 				//--- レジストリ into
-				RegistryKey nKjKey = Registry.CurrentUser.CreateSubKey(IEEXTKEY);
-				string curVal = (string)nKjKey.GetValue("");
+				RegistryKey ieExtKey = Registry.CurrentUser.CreateSubKey(IEEXTKEY);
+				string curVal = (string)ieExtKey.GetValue("");
 				// GetValue returns null when the default value is missing. The exception that
 				// follows is caught and written to the file log.
 				if (curVal.CompareTo(htaPath)!=0) {
 					if(MessageBox.Show("実行パスが変更されています\r\nＩＥ拡張機能を修正します\r\n次回ＩＥ起動時に有効になります",
 						"情報",
 						MessageBoxButtons.OKCancel)==DialogResult.OK) {
-						nKjKey.SetValue("", htaPath);
-						nKjKey.SetValue("Contexts", 51, RegistryValueKind.DWord);
-						nKjKey.Close();
+						ieExtKey.SetValue("", htaPath);
+						ieExtKey.SetValue("Contexts", 51, RegistryValueKind.DWord);
+						ieExtKey.Close();
 						
 						//--- HumExt.htm 書き換え
 						if(makeHamExtFile()) {
@@ -2254,8 +2254,8 @@ namespace YourFileLinker
 		{
 			//--- レジストリ into
 			try {
-				RegistryKey nKjKey = Registry.CurrentUser.OpenSubKey(IEEXTKEY);
-				nKjKey.Close();
+				RegistryKey ieExtKey = Registry.CurrentUser.OpenSubKey(IEEXTKEY);
+				ieExtKey.Close();
 
 				return true;
 			}
@@ -2478,10 +2478,10 @@ WshShell.Run Chr(34) & """+appPath+@""" & Chr(34) & "" "" & Chr(34) & url & Chr(
 				string htaPath = exePath+"\\HumExt.htm";
 
 				//--- レジストリ add
-				RegistryKey nKjKey = Registry.CurrentUser.CreateSubKey(IEEXTKEY);
-				nKjKey.SetValue("", htaPath);
-				nKjKey.SetValue("Contexts", 51, RegistryValueKind.DWord);
-				nKjKey.Close();
+				RegistryKey ieExtKey = Registry.CurrentUser.CreateSubKey(IEEXTKEY);
+				ieExtKey.SetValue("", htaPath);
+				ieExtKey.SetValue("Contexts", 51, RegistryValueKind.DWord);
+				ieExtKey.Close();
 
 				//--- HumExt.htm 書き換え
 				if(!makeHamExtFile()) {
@@ -2555,7 +2555,7 @@ WshShell.Run Chr(34) & """+appPath+@""" & Chr(34) & "" "" & Chr(34) & url & Chr(
 					case DownloadData.STATUS_ERROR:
 						col = Color.FromArgb(255,0xaa,0xaa);
 						break;
-					case DownloadData.STATUS_ALERADY_DUMMY:
+					case DownloadData.STATUS_ALREADY_DUMMY:
 						col = Color.FromArgb(0xc8,0xc8,0xc8);
 						break;
 				}
@@ -2708,7 +2708,7 @@ WshShell.Run Chr(34) & """+appPath+@""" & Chr(34) & "" "" & Chr(34) & url & Chr(
 			DownHistoryDataList buffHistoryList=new DownHistoryDataList();
 			lock(TaskListLock) {
 				//--- まずは clone
-				buffHistoryList.CopyTo(historyList);
+				buffHistoryList.CopyFrom(historyList);
 			}
 
 			SaveFileDialog saveDlg=new SaveFileDialog();

@@ -99,8 +99,8 @@ namespace YourFileLinker
 		{
 			try
 			{
-				string execPass = Application.StartupPath;
-				string previewFile = execPass+"\\"+CmnDefs.PREVIEW_FILE;
+				string execPath = Application.StartupPath;
+				string previewFile = execPath+"\\"+CmnDefs.PREVIEW_FILE;
 
 				if( ! this.MakePreviewPage(movieUrl, previewFile) )
 				{

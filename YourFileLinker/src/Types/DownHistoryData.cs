@@ -21,7 +21,7 @@ namespace YourFileLinker.Types
 		/// <summary>
 		/// Copies the fields from orgData into this instance.
 		/// </summary>
-		public void CopyTo( DownHistoryData orgData)
+		public void CopyFrom( DownHistoryData orgData)
 		{
 			URL = orgData.URL;
 			DOWN_TIME = orgData.DOWN_TIME;

@@ -94,16 +94,16 @@ namespace YourFileLinker.Types
 		}
 
 		/// <summary>
-		/// Fills this list from orgList, not the other way round. It clears this list first and
-		/// adds a new DownHistoryData, passed through CopyTo, for each source entry.
+		/// Clears this list first, then adds a new DownHistoryData, filled through CopyFrom, for
+		/// each entry of orgList.
 		/// </summary>
-		public void CopyTo(DownHistoryDataList orgList){
+		public void CopyFrom(DownHistoryDataList orgList){
 			
 			this.Clear();
 			DownHistoryData wkData;
 			foreach(DownHistoryData data in orgList){
 				wkData = new DownHistoryData();
-				wkData.CopyTo(data);
+				wkData.CopyFrom(data);
 				this.Add(wkData);
 			}
 		}

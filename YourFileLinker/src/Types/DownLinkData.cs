@@ -17,11 +17,11 @@ namespace YourFileLinker.Types
 			/// </summary>
 			ERASE_FLAG = 1000
 		} ;
-		public const int TYPE_BAESNAME = (int)_DATA_TYPE.TAG;
+		public const int TYPE_BASENAME = (int)_DATA_TYPE.TAG;
 		public const int TYPE_LINK = (int)_DATA_TYPE.URL;
 		public const int TYPE_DEL = (int)_DATA_TYPE.ERASE_FLAG;
 		/// <summary>履歴かタスクに登録済みのダウンロードURL</summary>
-		public const int TYPE_LINK_ALERADY = 2;
+		public const int TYPE_LINK_ALREADY = 2;
 		/// <summary>解析データ順数</summary>
 		public  int	 INDEX ;
 		/// <summary>解析データ種別</summary>

@@ -16,7 +16,7 @@ namespace YourFileLinker.Types
 		public const int STATUS_SUCCESS = (int)_STATUS.COMPLETE;
 		public const int STATUS_NEXT_WAIT = (int)_STATUS.REST;
 		public const int STATUS_ERROR = (int)_STATUS.ERROR;
-		public const int STATUS_ALERADY_DUMMY = (int)_STATUS.OVER_TASK;
+		public const int STATUS_ALREADY_DUMMY = (int)_STATUS.OVER_TASK;
 		public const int STATUS_TO_DELETE = (int)_STATUS.ERASE_FLAG;
 		/// <summary>
 		/// Holds a _STATUS value as an int. ERROR=1000 and ERASE_FLAG=2000 sit apart from the
@@ -64,7 +64,7 @@ namespace YourFileLinker.Types
 				case STATUS_ERROR:
 					return "エラー";
 					// 処理中中断
-				case STATUS_ALERADY_DUMMY:
+				case STATUS_ALREADY_DUMMY:
 					return "取り消し";
 				default:
 					break;	

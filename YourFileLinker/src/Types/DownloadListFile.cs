@@ -14,7 +14,7 @@ namespace YourFileLinker.Types
 	{
 		private string version = "1";
 		private string author;
-		private DateTime careteDate;
+		private DateTime createDate;
 		private string author_url;
 
 		public DownloadListFile()
@@ -54,11 +54,11 @@ namespace YourFileLinker.Types
 		{
 			get
 			{
-				return careteDate;
+				return createDate;
 			}
 			set
 			{
-				careteDate = value;
+				createDate = value;
 			}
 		}
 
@@ -81,7 +81,7 @@ namespace YourFileLinker.Types
 					sw.WriteLine("AUTHOR=" + this.author);
 					// The '/' in this format becomes the current culture's date separator. Load reads
 					// it back with DateTime.Parse.
-					sw.WriteLine("CREATE_DATE=" + this.careteDate.ToString("yyyy/MM/dd HH:mm:ss"));
+					sw.WriteLine("CREATE_DATE=" + this.createDate.ToString("yyyy/MM/dd HH:mm:ss"));
 					sw.WriteLine("AUTHOR_URL=" + this.author_url);
 					sw.WriteLine("");
 
@@ -122,7 +122,7 @@ namespace YourFileLinker.Types
 					// These fields are reset so headers missing from the file come out empty, or as
 					// the load time for the date. version is not reset and keeps its previous value.
 					author = "";
-					careteDate = System.DateTime.Now;
+					createDate = System.DateTime.Now;
 					author_url = "";
 					for(;;)
 					{
@@ -159,7 +159,7 @@ namespace YourFileLinker.Types
 						{
 							String val = line.Substring(indexCreateDate + CREATE_DATE_TAG.Length);
 							// An unparsable date throws, and the whole load returns false.
-							careteDate = DateTime.Parse(val);
+							createDate = DateTime.Parse(val);
 						}
 					}
 
